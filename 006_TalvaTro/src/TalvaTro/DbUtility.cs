@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Fendanor.Utility;
 using MySql.Data.MySqlClient;
+using MySqlHelper = Fendanor.Data.MySqlHelper;
 
 namespace TalvaTro
 {

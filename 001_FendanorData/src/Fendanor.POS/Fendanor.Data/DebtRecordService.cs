@@ -82,7 +82,7 @@ namespace Fendanor.Data
                 }
             }
         }
-        public decimal GetDebtMoney(int memberId, DateTime? beginTime, DateTime? endTime)
+        public decimal GetDebtMoney(int memberId, DateTime? beginTime = null, DateTime? endTime = null)
         {
             decimal debtMoney = 0;
             string sql = "select sum(money) as debtMoney from debtrecord where 1=1 ";
@@ -105,7 +105,7 @@ namespace Fendanor.Data
             }
             return debtMoney;
         }
-        public DebtClearRecord GetDebtClearMoney(int memberId, DateTime? beginTime, DateTime? endTime)
+        public DebtClearRecord GetDebtClearMoney(int memberId, DateTime? beginTime = null, DateTime? endTime = null)
         {
             DebtClearRecord dcr = new DebtClearRecord();
             string sql = "select ifnull(sum(pay0),0) as pay0,ifnull(sum(pay1),0) as pay1,ifnull(sum(pay2),0) as pay2,ifnull(sum(pay3),0) as pay3,ifnull(sum(pay4),0) as pay4,ifnull(sum(pay5),0) as pay5 from debtclearrecord where 1=1 ";

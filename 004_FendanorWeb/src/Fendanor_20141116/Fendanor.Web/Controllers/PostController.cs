@@ -530,7 +530,7 @@ namespace Fendanor.Web.Controllers
 
                     int i = 0;
                     bool include = false, exclude = false, onlyncluded=false;
-                    calBll.SetChargMode(chargmode.Modes, ref i, ref include, ref exclude, ref onlyncluded);
+                    calBll.SetChargMode(chargmode.Modes, out i, out include, out exclude, out onlyncluded);
                     if (i == 2)
                     {
                         minimumMoney = houseMoney;
@@ -850,7 +850,7 @@ namespace Fendanor.Web.Controllers
 
                 int i = 0;
                 bool include = false, exclude = false,onlyncluded=false;
-                calBll.SetChargMode(chargmode.Modes, ref i, ref include, ref exclude,ref onlyncluded);
+                calBll.SetChargMode(chargmode.Modes, out i, out include, out exclude,out onlyncluded);
                 if (i == 2)
                 {
                     minimumMoney = houseMoney;

@@ -3,7 +3,7 @@ using System.Data;
 using System.Collections.Generic;
 using MySql.Data.MySqlClient;
 
-namespace TalvaTro
+namespace Fendanor.Data
 {
     public class MySqlHelper
     {
