@@ -43,9 +43,8 @@ namespace Fendanor.Data
         /// </summary>
         public bool DeleteProductMember(string id)
         {
-            string sql = @"delete from productMember where id in(@id)";
             List<MySqlParameter> parms = new List<MySqlParameter>();
-            parms.Add(new MySqlParameter("@id", id));
+            string sql = @"delete from productMember where id in(" + BuildInList(id, parms) + ")";
             return MySqlHelper.ExecuteNonQuery(sql, parms.ToArray()) > 0;
         }
 
@@ -159,9 +158,8 @@ namespace Fendanor.Data
         /// </summary>
         public bool DeleteProductTypeMember(string id)
         {
-            string sql = @"delete from productTypeMember where id in(@id)";
             List<MySqlParameter> parms = new List<MySqlParameter>();
-            parms.Add(new MySqlParameter("@id", id));
+            string sql = @"delete from productTypeMember where id in(" + BuildInList(id, parms) + ")";
             return MySqlHelper.ExecuteNonQuery(sql, parms.ToArray()) > 0;
         }
 
@@ -279,9 +277,8 @@ namespace Fendanor.Data
         /// </summary>
         public bool DeleteMemberRule(string id)
         {
-            string sql = @"delete from memberRule where id in(@id)";
             List<MySqlParameter> parms = new List<MySqlParameter>();
-            parms.Add(new MySqlParameter("@id", id));
+            string sql = @"delete from memberRule where id in(" + BuildInList(id, parms) + ")";
             return MySqlHelper.ExecuteNonQuery(sql, parms.ToArray()) > 0;
         }
 
@@ -390,6 +387,21 @@ namespace Fendanor.Data
             return Convert.ToInt32(o) > 0;
         }
         #endregion
+
+        /// <summary>
+        /// 将逗号分隔的编号列表转换为参数占位符
+        /// </summary>
+        private static string BuildInList(string ids, List<MySqlParameter> parms)
+        {
+            string[] items = (ids ?? string.Empty).Split(',');
+            string[] names = new string[items.Length];
+            for (int i = 0; i < items.Length; i++)
+            {
+                names[i] = "@id" + i;
+                parms.Add(new MySqlParameter(names[i], items[i].Trim()));
+            }
+            return string.Join(",", names);
+        }
 
         /// <summary>
         /// 根据会员卡查询出会员是什么类型

@@ -185,7 +185,7 @@ namespace Fendanor.Utility
             byte[] bytes = code.GetBytes(str);
             for (int i = 0; i < bytes.Length; i++)
             {
-                result.Append("%" + Convert.ToString(bytes[i], 16));
+                result.Append("%" + Convert.ToString(bytes[i], 16).PadLeft(2, '0'));
             }
           
 
