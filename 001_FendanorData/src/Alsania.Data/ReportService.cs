@@ -889,7 +889,7 @@ namespace Fendanor.Data
         {
             totalCount = 0;
 
-            string fields = "m.cardNo,m.`name`,m.mobile,m.gender,m.lastConsumeTime,ifnull(mr.totalMoney,0) as totalMoney,m.money,\r\n                        ifnull((m.score+exRecord.exScore),0) as getScore,m.score,ifnull(exRecord.exScore,0) as exScore,\r\n                        ifnull(mr.preferen,0) as preferen,ifnull(mr.consumeNum,0) as consumeNum,ifnull(rechRecord.rechMoney,0) as rechMoney";
+            string fields = "m.cardNo,m.`name`,m.mobile,m.gender,m.lastConsumeTime,ifnull(mr.totalMoney,0) as totalMoney,m.money,\r\n                        (m.score+ifnull(exRecord.exScore,0)) as getScore,m.score,ifnull(exRecord.exScore,0) as exScore,\r\n                        ifnull(mr.preferen,0) as preferen,ifnull(mr.consumeNum,0) as consumeNum,ifnull(rechRecord.rechMoney,0) as rechMoney";
 
             string strSql = @"select {fields}
                         from member m left JOIN

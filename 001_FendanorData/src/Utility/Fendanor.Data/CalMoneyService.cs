@@ -103,6 +103,7 @@ namespace Fendanor.Data
                 {
                     endTime = tsList[tsList.Count - 1].endTime.Value;
                 }
+                tsList[tsList.Count - 1].endTime = tsList[tsList.Count - 1].endTime ?? endTime;
             }
 
             List<List<DateTime>> listTimeSlice = ConvertTimeSlice(tsList);
@@ -279,11 +280,11 @@ namespace Fendanor.Data
                 }
                 if (dateEnd == null)
                 {
-                    return dateStart.Value.Month == dt.Month && dateStart.Value.Day == dt.Day;
+                    if (dateStart.Value.Month == dt.Month && dateStart.Value.Day == dt.Day) return true;
                 }
                 else
                 {
-                    return dateStart.Value <= dt && dt <= dateEnd.Value;
+                    if (dateStart.Value <= dt && dt < dateEnd.Value.AddDays(1)) return true;
                 }
             }
             return false;

@@ -155,12 +155,12 @@ namespace Fendanor.Data
                 record.originalHouseMoney = Convert.ToDecimal(tblRecord.Rows[0]["originalHouseMoney"]);
                 record.deposit = Convert.ToDecimal(tblRecord.Rows[0]["deposit"]);
                 record.nightMoney = Convert.ToDecimal(tblRecord.Rows[0]["nightMoney"]);
-                record.pay0 = Convert.ToInt32(tblRecord.Rows[0]["pay0"]);
-                record.pay1 = Convert.ToInt32(tblRecord.Rows[0]["pay1"]);
-                record.pay2 = Convert.ToInt32(tblRecord.Rows[0]["pay2"]);
-                record.pay3 = Convert.ToInt32(tblRecord.Rows[0]["pay3"]);
-                record.pay4 = Convert.ToInt32(tblRecord.Rows[0]["pay4"]);
-                record.pay5 = Convert.ToInt32(tblRecord.Rows[0]["pay5"]);
+                record.pay0 = Convert.ToDecimal(tblRecord.Rows[0]["pay0"]);
+                record.pay1 = Convert.ToDecimal(tblRecord.Rows[0]["pay1"]);
+                record.pay2 = Convert.ToDecimal(tblRecord.Rows[0]["pay2"]);
+                record.pay3 = Convert.ToDecimal(tblRecord.Rows[0]["pay3"]);
+                record.pay4 = Convert.ToDecimal(tblRecord.Rows[0]["pay4"]);
+                record.pay5 = Convert.ToDecimal(tblRecord.Rows[0]["pay5"]);
                 if (tblRecord.Rows[0]["checkoutTime"] != DBNull.Value)
                 {
                     record.checkoutTime = Convert.ToDateTime(tblRecord.Rows[0]["checkoutTime"]);
