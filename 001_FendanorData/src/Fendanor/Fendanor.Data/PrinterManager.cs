@@ -2365,10 +2365,10 @@ namespace Fendanor.Data
                     FillData(Fendanor.Utility.AppUtility.Align(sm.moneyCoupon.ToString("f2") + "元", posMax, 1, ' '));
                     LF();
                     FillData("微信消费：");
-                    FillData(Fendanor.Utility.AppUtility.Align(sm.moneyCoupon.ToString("f2") + "元", posMax, 1, ' '));
+                    FillData(Fendanor.Utility.AppUtility.Align(sm.moneyWX.ToString("f2") + "元", posMax, 1, ' '));
                     LF();
                     FillData("支付宝消费：");
-                    FillData(Fendanor.Utility.AppUtility.Align(sm.moneyCoupon.ToString("f2") + "元", posMax, 1, ' '));
+                    FillData(Fendanor.Utility.AppUtility.Align(sm.moneyAli.ToString("f2") + "元", posMax, 1, ' '));
                     LF();
                     FillData("现金收入：");
                     FillData(Fendanor.Utility.AppUtility.Align(sm.moneyRevenue.ToString("f2") + "元", pos1, 1, ' '));
