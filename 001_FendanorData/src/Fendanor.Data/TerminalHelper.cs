@@ -356,7 +356,7 @@ namespace Fendanor.Data
                     }
 
                     //自动添加一份菜，如柠檬、可乐等
-                    service.BuyDefaultProduct(house, optUserId, userName);
+                    service.BuyDefaultProduct(house, tUser.Rows.Count > 0 ? tUser.Rows[0]["userId"].ToString() : string.Empty, userName);
                 }
                 else
                 {
@@ -937,6 +937,7 @@ namespace Fendanor.Data
                     record.endDate = houseInfo.HouseRecord.endDate;
                     record.deposit = houseInfo.HouseRecord.deposit;
                     record.sno = houseInfo.HouseRecord.sno;
+                    record.cardId = houseInfo.HouseRecord.cardId;
 
                     record.useTime = CalMoneyService.GetUseTime(houseInfo);
 
@@ -1221,7 +1222,7 @@ namespace Fendanor.Data
 
             int orderCount = 1;
 
-            int.TryParse(count, out orderCount);
+            if (count != String.Empty) int.TryParse(count, out orderCount);
 
             Product product = ts.GetProductById(pnum);
             HouseRecordService hrs = new HouseRecordService();
@@ -1850,6 +1851,7 @@ namespace Fendanor.Data
             String path = TXTPATH + "DX.txt";
             FileStream stream = new FileStream(path, FileMode.OpenOrCreate,
                FileAccess.Write);
+            stream.SetLength(0);
             StreamWriter sw = new StreamWriter(stream, Encoding.Default);
 
             if (str[1].Trim().Substring(0, 3) == "200")
