@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Diagnostics;
 using System.Linq;
 using System.Windows.Forms;
 using Fendanor.Data;
@@ -113,22 +112,13 @@ namespace Fendanor.Tests
             Assert.Equal("营业报表", rs.GetReportTitle("Revenue"));
             Assert.Equal(7, rs.GetReportSetting()["Revenue|营业报表"].Count);
             Assert.Single(rs.GetReportSetting("Revenue").Rows.Cast<DataRow>());
-            // WinForms 需要 X 显示：起一个 Xvfb，由它自己挑空闲的显示号
-            Process xvfb = Process.Start(new ProcessStartInfo("Xvfb", "-displayfd 1 -nolisten tcp") { UseShellExecute = false, RedirectStandardOutput = true });
-            try
-            {
-                Environment.SetEnvironmentVariable("DISPLAY", ":" + xvfb.StandardOutput.ReadLine());
-                ListView listView = new ListView();
-                rs.InitListView(listView, "Revenue");
-                Assert.Equal(7, listView.Columns.Count);
-                Assert.Equal("单数 Right", listView.Columns[1].Text + " " + listView.Columns[1].TextAlign);
-                listView.Columns[0].Width = 150;
-                rs.SaveListViewConfig(listView, "Revenue");
-            }
-            finally
-            {
-                xvfb.Kill();
-            }
+            Xvfb.Ensure();
+            ListView listView = new ListView();
+            rs.InitListView(listView, "Revenue");
+            Assert.Equal(7, listView.Columns.Count);
+            Assert.Equal("单数 Right", listView.Columns[1].Text + " " + listView.Columns[1].TextAlign);
+            listView.Columns[0].Width = 150;
+            rs.SaveListViewConfig(listView, "Revenue");
             Assert.Equal(150, rs.GetFieldByReportName("Revenue")[0].width);
         }
     }

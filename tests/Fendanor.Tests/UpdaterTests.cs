@@ -11,43 +11,13 @@ using Xunit;
 namespace Fendanor.Tests
 {
     /// <summary>
-    /// 测试用的 X 服务器：没有 DISPLAY 时启动 Xvfb，测试类结束后关闭
-    /// </summary>
-    public class Xvfb : IDisposable
-    {
-        private readonly Process process;
-
-        public Xvfb()
-        {
-            if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")))
-            {
-                return;
-            }
-            // Xvfb 自己挑一个空闲的显示号，就绪后写到标准输出
-            process = Process.Start(new ProcessStartInfo("Xvfb", "-displayfd 1 -nolisten tcp") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
-            process.ErrorDataReceived += (s, e) => { };
-            process.BeginErrorReadLine();
-            string n = process.StandardOutput.ReadLine();
-            Environment.SetEnvironmentVariable("DISPLAY", ":" + n);
-        }
-
-        public void Dispose()
-        {
-            if (process != null)
-            {
-                process.Kill();
-                process.WaitForExit();
-            }
-        }
-    }
-
-    /// <summary>
     /// 更新程序 TalvaTro 与 ConfigService.CheckUpdate，对着更新服务器的替身
     /// </summary>
-    public class UpdaterTests : IClassFixture<Xvfb>
+    public class UpdaterTests
     {
         public UpdaterTests()
         {
+            Xvfb.Ensure();
             Db.Reset();
         }
 
