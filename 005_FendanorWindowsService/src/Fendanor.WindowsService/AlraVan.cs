@@ -904,7 +904,7 @@ namespace Fendanor.WindowsService
         {
             string[] reportIds = ConfigService.AutoPrintReport.Split(',');
             ReportPrint rp = new ReportPrint();
-            rp.StartTime = ConfigService.BusBeginTime;
+            rp.StartTime = DateTime.Today.AddDays(-1).Add(ConfigService.BusBeginTime.TimeOfDay);
             rp.EndTime = rp.StartTime.Value.AddDays(1);
             for (int i = 0; i < reportIds.Length; i++)
             {
