@@ -34,7 +34,7 @@ namespace Fendanor.Tests
         /// </summary>
         public CloudServer(string args = "")
         {
-            int port = FreePort();
+            int port = Service.FreePort();
             Url = "http://127.0.0.1:" + port + "/";
             string script = Path.Combine(Db.Root, "stubs", "cloud", "cloud.py");
             process = Process.Start(new ProcessStartInfo("python3", "\"" + script + "\" " + port + " --data \"" + dataFile + "\" " + args) { UseShellExecute = false, RedirectStandardError = true });
@@ -66,18 +66,6 @@ namespace Fendanor.Tests
             ConfigService.SetValue("mobileHost", url);
             ConfigService.SetValue("memberSyncServer", url);
             ConfigService.Init();
-        }
-
-        /// <summary>
-        /// 一个没有程序监听的本机端口
-        /// </summary>
-        public static int FreePort()
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         private static bool Listening(int port)

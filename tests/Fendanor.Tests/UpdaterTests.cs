@@ -99,7 +99,7 @@ namespace Fendanor.Tests
         [Fact]
         public void UpdaterFailsToInitialiseWhenTheServerCannotBeReached()
         {
-            CloudServer.PointSettingsAt("http://127.0.0.1:" + CloudServer.FreePort() + "/");
+            CloudServer.PointSettingsAt("http://127.0.0.1:" + Service.FreePort() + "/");
             Assert.Equal("初始化主程序信息失败！", StoppedMessage());
         }
 
