@@ -2,6 +2,7 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Threading;
 using Fendanor.Data;
 using Fendanor.WindowsService;
 
@@ -23,6 +24,11 @@ namespace Fendanor.Tests
         {
             ConfigService.SetValue("eMenuPort", Port.ToString());
             Call("OnStart", new object[] { new string[0] });
+            // 电子菜单在自己的线程里打开
+            for (int i = 0; i < 100 && !Answers(); i++)
+            {
+                Thread.Sleep(100);
+            }
         }
 
         /// <summary>
@@ -48,6 +54,21 @@ namespace Fendanor.Tests
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             return port;
+        }
+
+        private bool Answers()
+        {
+            try
+            {
+                using (new TcpClient("127.0.0.1", Port))
+                {
+                    return true;
+                }
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
         }
 
         private void Call(string name, params object[] args)

@@ -552,6 +552,10 @@ namespace Fendanor.Web.Controllers
                     record.endDate = house.HouseRecord.endDate;
                     record.deposit = house.HouseRecord.deposit;
                     record.sno = house.HouseRecord.sno;
+                    HouseRecord open = new HouseService().GetHouseInfoById(house.houseId).HouseRecord;
+                    record.cardId = open.cardId;
+                    record.membName = open.membName;
+                    record.mobile = open.mobile;
                     record.useTime = CalMoneyService.GetUseTime(house);
                     record.productMoney = product;
                     record.houseMoney = houseMoney;
@@ -1029,7 +1033,7 @@ namespace Fendanor.Web.Controllers
                     result += string.Format("姓名：{0}\r\n", tbBook.Rows[0]["name"]);
                     result += string.Format("手机：{0}\r\n", tbBook.Rows[0]["mobile"]);
                     DateTime useTime = Convert.ToDateTime(tbBook.Rows[0]["useTime"]);
-                    result += string.Format("抵达时间：{0}\r\n", useTime.ToString("hh:mm"));
+                    result += string.Format("抵达时间：{0}\r\n", useTime.ToString("HH:mm"));
                 }
                 else if (state == "3")
                 {
@@ -1062,7 +1066,7 @@ namespace Fendanor.Web.Controllers
                     string name = tableBooks.Rows[i]["name"].ToString();
                     name = AppUtility.Align(name, 8, 0, ' ');
                     DateTime useTime = Convert.ToDateTime(tableBooks.Rows[i]["useTime"]);
-                    result += string.Format("{0}  {1} {2}\r\n", tableBooks.Rows[i]["houseId"], name, useTime.ToString("hh:mm"));
+                    result += string.Format("{0}  {1} {2}\r\n", tableBooks.Rows[i]["houseId"], name, useTime.ToString("HH:mm"));
                 }
             }
             else
