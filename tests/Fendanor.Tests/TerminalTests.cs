@@ -199,7 +199,7 @@ namespace Fendanor.Tests
             ConfigService.RuleScoreEnabled = true;
             Assert.Equal(new[] { "DJZD 002", "0008台结账单已打印！" }, Run(th.ExecDJZD, "DJZD 002", "0008"));
             ConfigService.IsWorkUser = false;
-            Assert.Equal("0,0,3,100000000001,8.00,8", Db.Scalar("select concat(i.state,',',r.state,',',r.calState,',',r.cardId,',',r.totalMoney,',',r.getScore) from houserecord r join houseinfo i on i.houseId=r.houseId"));
+            Assert.Equal("0,0,3,100000000001,赵六,13800000000,8.00,8", Db.Scalar("select concat(i.state,',',r.state,',',r.calState,',',r.cardId,',',r.membName,',',r.mobile,',',r.totalMoney,',',r.getScore) from houserecord r join houseinfo i on i.houseId=r.houseId"));
             Assert.Equal("8.00,18", Db.Scalar("select concat(consumeMoney,',',score) from member"));
             Assert.Equal("001 M08 AA01" + Environment.NewLine, TerminalData.Read("DX.txt"));
             Assert.Equal("0008台无账单！", Run(th.ExecZDXC, "ZDXC 002", "0008   ")[1]);
@@ -208,11 +208,11 @@ namespace Fendanor.Tests
         [Fact]
         public void ReservedGuestArrivesAndReservationList()
         {
-            Db.Exec("update houseinfo set state=2 where houseId=8; insert into reserve(houseId,cardNo,`name`,mobile,useTime,modifyTime,isValid) values(8,'100000000001','李四','13900000000',concat(curdate(),' 10:30:00'),now(),1)");
+            Db.Exec("update houseinfo set state=2 where houseId=8; insert into reserve(houseId,cardNo,`name`,mobile,useTime,modifyTime,isValid) values(8,'100000000001','李四','13900000000',concat(curdate(),' 21:10:00'),now(),1)");
             string[] list = Run(th.ExecYDHZ, "YDHZ 002", "");
             Assert.Equal(2, list.Length);
             Assert.StartsWith("8  李四 ", list[1]);
-            Assert.EndsWith(" 10:30", list[1]);
+            Assert.EndsWith(" 21:10", list[1]);
 
             Assert.Equal(new[] { "YDDD 002", "0008台预定客户李四已抵达！", "0008台已开台！" }, Run(th.ExecYDDD, "YDDD 002", "  0008   "));
             Assert.Equal("0", Db.Scalar("select count(*) from reserve"));
@@ -233,8 +233,8 @@ namespace Fendanor.Tests
             Assert.Equal("无空闲餐台！", Run(th.ExecLBKX, "LBKX 002", "02")[1]);
             Assert.Equal(new[] { "THKX 002", "0008台处于空闲状态！" }, Run(th.ExecTHKX, "THKX 002", "0008"));
             Assert.Equal("0009台正在使用中！", Run(th.ExecTHKX, "THKX 002", "0009")[1]);
-            Db.Exec("update houseinfo set state=2 where houseId=8; insert into reserve(houseId,`name`,mobile,useTime) values(8,'李四','13900000000',concat(curdate(),' 10:30:00'))");
-            Assert.Equal(new[] { "THKX 002", "0008台已被预订！", "姓名：李四", "手机：13900000000", "抵达时间：10:30" }, Run(th.ExecTHKX, "THKX 002", "0008"));
+            Db.Exec("update houseinfo set state=2 where houseId=8; insert into reserve(houseId,`name`,mobile,useTime) values(8,'李四','13900000000',concat(curdate(),' 21:10:00'))");
+            Assert.Equal(new[] { "THKX 002", "0008台已被预订！", "姓名：李四", "手机：13900000000", "抵达时间：21:10" }, Run(th.ExecTHKX, "THKX 002", "0008"));
             Db.Exec("update houseinfo set state=3 where houseId=8");
             Assert.Equal("0008台处于故障状态！", Run(th.ExecTHKX, "THKX 002", "0008")[1]);
             Assert.Equal("无空闲餐台！", Run(th.ExecKXHZ, "KXHZ 002", "")[1]);

@@ -938,6 +938,9 @@ namespace Fendanor.Data
                     record.deposit = houseInfo.HouseRecord.deposit;
                     record.sno = houseInfo.HouseRecord.sno;
                     record.cardId = houseInfo.HouseRecord.cardId;
+                    HouseRecord open = new HouseService().GetHouseInfoById(record.houseId).HouseRecord;
+                    record.membName = open.membName;
+                    record.mobile = open.mobile;
 
                     record.useTime = CalMoneyService.GetUseTime(houseInfo);
 
@@ -1704,7 +1707,7 @@ namespace Fendanor.Data
                     results.Add(String.Format("姓名：{0}", dtR.Rows[0]["name"]));
                     results.Add(String.Format("手机：{0}", dtR.Rows[0]["mobile"]));
                     DateTime myTime = Convert.ToDateTime(dtR.Rows[0]["useTime"]);
-                    results.Add(String.Format("抵达时间：{0}", myTime.ToString("hh:mm")));
+                    results.Add(String.Format("抵达时间：{0}", myTime.ToString("HH:mm")));
                 }
                 else if (stateStr == "3")
                 {
@@ -1740,7 +1743,7 @@ namespace Fendanor.Data
                     String tempStr = dt.Rows[i]["name"].ToString();
                     tempStr = AppUtility.Align(tempStr, 8, 0, ' ');
                     DateTime myTime = Convert.ToDateTime(dt.Rows[i]["useTime"]);
-                    results.Add(String.Format("{0}  {1} {2}", dt.Rows[i]["houseId"], tempStr, myTime.ToString("hh:mm")));
+                    results.Add(String.Format("{0}  {1} {2}", dt.Rows[i]["houseId"], tempStr, myTime.ToString("HH:mm")));
                 }
             }
             else
