@@ -125,7 +125,8 @@ class Handler(BaseHTTPRequestHandler):
         if action == "talvatro.php":
             return self.send(200, (base + "update.xml").encode(), "text/plain; charset=utf-8")
         if action == "update.xml":
-            return self.send(200, self.update_xml(base).encode("utf-8"), "text/xml; charset=utf-8")
+            # 汉字写成字符引用：Mono 的 WebClient.DownloadString 不看 charset，按 Encoding.Default（GBK）解码
+            return self.send(200, self.update_xml(base).encode("ascii", "xmlcharrefreplace"), "text/xml; charset=utf-8")
         if action.startswith("files/") and ARGS.files:
             path = os.path.join(ARGS.files, os.path.basename(action))
             if os.path.isfile(path):

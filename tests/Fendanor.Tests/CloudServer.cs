@@ -37,7 +37,10 @@ namespace Fendanor.Tests
             int port = Service.FreePort();
             Url = "http://127.0.0.1:" + port + "/";
             string script = Path.Combine(Db.Root, "stubs", "cloud", "cloud.py");
-            process = Process.Start(new ProcessStartInfo("python3", "\"" + script + "\" " + port + " --data \"" + dataFile + "\" " + args) { UseShellExecute = false, RedirectStandardError = true });
+            ProcessStartInfo psi = new ProcessStartInfo("python3", "\"" + script + "\" " + port + " --data \"" + dataFile + "\" " + args) { UseShellExecute = false, RedirectStandardError = true };
+            // Mono 不论 LANG 都以 UTF-8 传参数，Python 却按 LANG（zh_CN.GBK）解码：让它按 UTF-8 读
+            psi.EnvironmentVariables["PYTHONUTF8"] = "1";
+            process = Process.Start(psi);
             process.ErrorDataReceived += (s, e) => { };
             process.BeginErrorReadLine();
             for (int i = 0; i < 100 && !Listening(port); i++)

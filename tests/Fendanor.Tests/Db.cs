@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Text;
 using Fendanor.Data;
 using Fendanor.Utility;
 using Xunit;
@@ -67,7 +68,10 @@ namespace Fendanor.Tests
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
-                RedirectStandardError = true
+                RedirectStandardError = true,
+                // Ghostscript 等以 UTF-8 输出，不随 LANG（zh_CN.GBK）
+                StandardOutputEncoding = Encoding.UTF8,
+                StandardErrorEncoding = Encoding.UTF8
             };
             using (Process p = Process.Start(psi))
             {

@@ -277,7 +277,7 @@ namespace Fendanor.Tests
             Assert.Equal("8台正在使用中！", (string)Ok(Hub(15, new { houseId = "8" })));
             Assert.Equal("11台已被预订！\r\n姓名：钱七\r\n手机：13900000000\r\n抵达时间：15:04\r\n", (string)Ok(Hub(15, new { houseId = "11" })));
             Assert.Equal("输入的台号有误！", (string)Ok(Hub(15, new { houseId = "99" })));
-            Assert.Equal("11  钱七   15:04\r\n", (string)Ok(Hub(16, new { })));
+            Assert.Equal("11  钱七     15:04\r\n", (string)Ok(Hub(16, new { })));
             Db.Exec("update houseinfo set state=1");
             Assert.Equal("无空闲餐台！", (string)Ok(Hub(13, new { })));
         }

@@ -28,6 +28,8 @@ namespace Fendanor.Tests
         [Fact]
         public void OrderSlipsGoToFrontBarAndKitchenPrinters()
         {
+            // 前台、吧台用 58 毫米纸（width 0）：按 GBK 一个汉字 2 字节排版，栏目名与点单人的名字整个印出
+            Db.Exec("update printers set width=0 where pname in ('前台','吧台')");
             Assert.True(pm.PrintFrontOrder(order, house));
             Assert.True(pm.PrintBarOrder(order, house));
             Assert.True(pm.PrintKitchenOrder(order, house));
@@ -36,6 +38,7 @@ namespace Fendanor.Tests
             Assert.Contains("包厢：八号", front);
             Assert.Contains("可乐", front);
             Assert.Contains("共计：10.00元", front);
+            Assert.Contains("名称            数量  单价  小计", front);
             Assert.DoesNotContain("炒饭", front);
             Assert.Contains("包厢名：八号", bar);
             Assert.Contains("点单：管理员", bar);

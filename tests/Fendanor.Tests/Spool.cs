@@ -55,12 +55,25 @@ namespace Fendanor.Tests
         }
 
         /// <summary>
-        /// 小票打印机收到的全部字节，按 Encoding.Default 解码；没有任务时为 null
+        /// 小票打印机收到的全部字节，按 Encoding.Default 解码；没有任务时为 null。
+        /// 走纸命令 ESC J n 的 n 可大于 0x7f，GBK 会把它与下一字节（如切纸命令的 GS）解成一个字，像打印机那样先把它当命令读掉
         /// </summary>
         public static string Receipt(string pname)
         {
             string file = Path.Combine(Dir, pname + ".prn");
-            return File.Exists(file) ? Encoding.Default.GetString(File.ReadAllBytes(file)) : null;
+            if (!File.Exists(file))
+            {
+                return null;
+            }
+            byte[] bytes = File.ReadAllBytes(file);
+            for (int i = 0; i + 2 < bytes.Length; i++)
+            {
+                if (bytes[i] == 0x1b && bytes[i + 1] == (byte)'J')
+                {
+                    bytes[i + 2] = 0;
+                }
+            }
+            return Encoding.Default.GetString(bytes);
         }
 
         /// <summary>

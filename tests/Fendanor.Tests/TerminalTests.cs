@@ -256,6 +256,7 @@ namespace Fendanor.Tests
         {
             th.ExecDX(TerminalData.Request(th, 2, "DX   002", "003 请送两瓶可乐到八号台"), 2);
             Assert.Equal("002 003 请送两瓶可乐到八号台" + Environment.NewLine, TerminalData.Read("DX.txt"));
+            Assert.Equal((byte)'0', File.ReadAllBytes(Path.Combine(TerminalData.Txt, "DX.txt"))[0]);
             th.ExecDX(TerminalData.Request(th, 2, "DX   002", "200 01"), 2);
             Assert.Equal("002 001 请领班速来!!" + Environment.NewLine, TerminalData.Read("DX.txt"));
             th.ExecDX(TerminalData.Request(th, 2, "DX   002", "200 02"), 2);
@@ -301,11 +302,11 @@ namespace Fendanor.Tests
             Assert.Equal("002 01\n003 01 T\n".Replace("\n", Environment.NewLine), TerminalData.Read("点菜机.txt"));
             Assert.True(th.InitData());
             string[] products = TerminalData.Read("菜品表.txt").Split('\n');
-            Assert.Equal("1000101可乐" + "".PadRight(14) + "     5.00瓶 瓶 0" + "".PadRight(45) + "KL        ", products[0]);
+            Assert.Equal("1000101可乐" + "".PadRight(16) + "     5.00瓶  瓶  0" + "".PadRight(45) + "KL        ", products[0]);
             Assert.Equal(3, products.Length);
-            Assert.Equal("01酒水    \n".Replace("\n", Environment.NewLine), TerminalData.Read("菜品类别表.txt"));
+            Assert.Equal("01酒水      \n".Replace("\n", Environment.NewLine), TerminalData.Read("菜品类别表.txt"));
             Assert.Equal("0008A8        \n0009A9        \n".Replace("\n", Environment.NewLine), TerminalData.Read("包房名称表.txt"));
-            Assert.Equal("001少冰          SB  \n".Replace("\n", Environment.NewLine), TerminalData.Read("客户要求表.txt"));
+            Assert.Equal("001少冰            SB  \n".Replace("\n", Environment.NewLine), TerminalData.Read("客户要求表.txt"));
 
             Assert.True(th.AddStation(new Station { code = "01", com = "com3" }));
             Assert.Equal("01 COM3\nDXDelayTime:=5000\n".Replace("\n", Environment.NewLine), TerminalData.Read("基站.txt"));
