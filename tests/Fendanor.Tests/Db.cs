@@ -26,6 +26,8 @@ namespace Fendanor.Tests
             // xunit 在 Mono 下建立的 AppDomain 的 ApplicationBase 没有结尾的 "/"（Windows 上有），程序以 ApplicationBase + "config.xml" 读取设置
             AppDomainSetup setup = (AppDomainSetup)typeof(AppDomain).GetMethod("getSetup", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(AppDomain.CurrentDomain, null);
             setup.ApplicationBase = setup.ApplicationBase.TrimEnd('/') + "/";
+            // 备份与更新程序经 AppUtility.StartCmd 调用的 cmd.exe 是替身 stubs/cmd，如 README 中服务与更新程序的命令那样放进 PATH
+            Environment.SetEnvironmentVariable("PATH", Path.Combine(Root, "stubs", "cmd") + ":" + Environment.GetEnvironmentVariable("PATH"));
         }
 
         /// <summary>

@@ -129,7 +129,6 @@ namespace Fendanor.Tests
         [Fact]
         public void BackupDumpsTheDatabaseAtTheSetMinuteAndKeepsTheNewestFiles()
         {
-            Environment.SetEnvironmentVariable("PATH", Path.Combine(Db.Root, "stubs", "cmd") + ":" + Environment.GetEnvironmentVariable("PATH"));
             string dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "backup");
             if (Directory.Exists(dir))
             {

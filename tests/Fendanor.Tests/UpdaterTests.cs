@@ -118,6 +118,8 @@ namespace Fendanor.Tests
             string cwd = Environment.CurrentDirectory;
             string version = AppUtility.ReadAppConfig("softVersion");
             Environment.CurrentDirectory = work;
+            // 服务 AlraVan 在运行（服务控制管理器的替身看进程的命令行）：更新程序经 cmd.exe 先停后启它
+            Process service = Process.Start(new ProcessStartInfo("sh", "-c \"read x\" Fendanor.WindowsService.exe") { UseShellExecute = false, RedirectStandardInput = true });
             try
             {
                 int tries = 0;
@@ -146,6 +148,7 @@ namespace Fendanor.Tests
             }
             finally
             {
+                service.Kill();
                 foreach (string line in Starts(work))
                 {
                     Db.Run("sh", "-c \"kill " + line.Split(' ')[3] + " 2>/dev/null; true\"");
