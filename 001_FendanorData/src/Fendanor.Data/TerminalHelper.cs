@@ -938,9 +938,8 @@ namespace Fendanor.Data
                     record.deposit = houseInfo.HouseRecord.deposit;
                     record.sno = houseInfo.HouseRecord.sno;
                     record.cardId = houseInfo.HouseRecord.cardId;
-                    HouseRecord open = new HouseService().GetHouseInfoById(record.houseId).HouseRecord;
-                    record.membName = open.membName;
-                    record.mobile = open.mobile;
+                    record.membName = houseInfo.HouseRecord.membName;
+                    record.mobile = houseInfo.HouseRecord.mobile;
 
                     record.useTime = CalMoneyService.GetUseTime(houseInfo);
 

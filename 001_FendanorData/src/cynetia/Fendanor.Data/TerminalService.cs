@@ -204,7 +204,7 @@ namespace Fendanor.Data
         public HouseInfo GetHouseInfoById(string houseId)
         {
             string sql = "select h.*,b.houseIp,b.isEnabledControl,b.IsIntelligent,b.tmCode,hr.*,ht.* from houseinfo h "
-                + "left join (select id as recordId,sno,cardId,houseId,calState,startDate,endDate,deposit,giveTime,orderId from houserecord where state=1 ) hr on h.houseId=hr.houseId "
+                + "left join (select id as recordId,sno,cardId,membName,mobile,houseId,calState,startDate,endDate,deposit,giveTime,orderId from houserecord where state=1 ) hr on h.houseId=hr.houseId "
                 + "left join houseBind b on h.houseId=b.houseId "
                 + "left join housetype ht on h.houseType = ht.typeId "
                 + "where h.houseId='" + EscapeSql(houseId) + "'";
@@ -254,6 +254,14 @@ namespace Fendanor.Data
                     if (dt.Rows[0]["cardId"] != DBNull.Value)
                     {
                         info.HouseRecord.cardId = Convert.ToString(dt.Rows[0]["cardId"]);
+                    }
+                    if (dt.Rows[0]["membName"] != DBNull.Value)
+                    {
+                        info.HouseRecord.membName = Convert.ToString(dt.Rows[0]["membName"]);
+                    }
+                    if (dt.Rows[0]["mobile"] != DBNull.Value)
+                    {
+                        info.HouseRecord.mobile = Convert.ToString(dt.Rows[0]["mobile"]);
                     }
                     if (dt.Rows[0]["startDate"] != DBNull.Value)
                     {

@@ -552,10 +552,9 @@ namespace Fendanor.Web.Controllers
                     record.endDate = house.HouseRecord.endDate;
                     record.deposit = house.HouseRecord.deposit;
                     record.sno = house.HouseRecord.sno;
-                    HouseRecord open = new HouseService().GetHouseInfoById(house.houseId).HouseRecord;
-                    record.cardId = open.cardId;
-                    record.membName = open.membName;
-                    record.mobile = open.mobile;
+                    record.cardId = house.HouseRecord.cardId;
+                    record.membName = house.HouseRecord.membName;
+                    record.mobile = house.HouseRecord.mobile;
                     record.useTime = CalMoneyService.GetUseTime(house);
                     record.productMoney = product;
                     record.houseMoney = houseMoney;
