@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # 启动本地 MariaDB（127.0.0.1:3308，root 密码同 AlraVan.DoBackup 的备份命令），没有数据库 queyou 时建库并加载
-# schema.sql、routines.sql、seed.sql。"./db/start.sh reset" 删掉 queyou 重建（测试用）。
+# schema.sql、routines.sql、seed.sql、areas.sql。"./db/start.sh reset" 删掉 queyou 重建（测试用）。
 set -euo pipefail
 cd "$(dirname "$0")"
 PORT=${FENDANOR_DB_PORT:-3308}
@@ -35,5 +35,5 @@ if [ "${1:-}" = reset ]; then
 fi
 if [ -z "$(client -N -e "SHOW DATABASES LIKE 'queyou'")" ]; then
     client -e 'CREATE DATABASE queyou DEFAULT CHARACTER SET utf8'
-    cat schema.sql routines.sql seed.sql | client queyou
+    cat schema.sql routines.sql seed.sql areas.sql | client queyou
 fi

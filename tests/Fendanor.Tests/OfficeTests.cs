@@ -10,7 +10,7 @@ using Xunit;
 namespace Fendanor.Tests
 {
     /// <summary>
-    /// 用户、角色、交接班、收支、自定义备注、系统设置
+    /// 用户、角色、交接班、地区、收支、自定义备注、系统设置
     /// </summary>
     public class OfficeTests
     {
@@ -94,6 +94,23 @@ namespace Fendanor.Tests
             Assert.Equal(3, users.GetRights(true).Rows.Count);
             Assert.Equal("1,4,28", users.GetRightIds());
             Assert.Equal(3, users.GetFirstAdminUser().Role.id);
+        }
+
+        #endregion
+
+        #region 地区
+
+        [Fact]
+        public void AddressListWalksFromTheCountryDownToADistrict()
+        {
+            AddressModel area = Assert.Single(users.GetAddressList(0));
+            Assert.Equal("全国", area.areaname);
+            foreach (string name in new[] { "广东省", "广州市", "天河区" })
+            {
+                int level = area.arealevel + 1;
+                area = users.GetAddressList(area.no).Find(a => a.areaname == name);
+                Assert.Equal(level, area.arealevel);
+            }
         }
 
         #endregion
