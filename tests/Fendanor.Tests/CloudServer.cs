@@ -1,8 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using Fendanor.Data;
 using Newtonsoft.Json.Linq;
@@ -43,7 +41,7 @@ namespace Fendanor.Tests
             process = Process.Start(psi);
             process.ErrorDataReceived += (s, e) => { };
             process.BeginErrorReadLine();
-            for (int i = 0; i < 100 && !Listening(port); i++)
+            for (int i = 0; i < 100 && !Service.Listening(port); i++)
             {
                 Thread.Sleep(50);
             }
@@ -69,22 +67,6 @@ namespace Fendanor.Tests
             ConfigService.SetValue("mobileHost", url);
             ConfigService.SetValue("memberSyncServer", url);
             ConfigService.Init();
-        }
-
-        private static bool Listening(int port)
-        {
-            try
-            {
-                using (TcpClient client = new TcpClient())
-                {
-                    client.Connect(IPAddress.Loopback, port);
-                    return true;
-                }
-            }
-            catch (SocketException)
-            {
-                return false;
-            }
         }
 
         public void Dispose()

@@ -25,7 +25,7 @@ namespace Fendanor.Tests
             ConfigService.SetValue("eMenuPort", Port.ToString());
             Call("OnStart", new object[] { new string[0] });
             // 电子菜单在自己的线程里打开
-            for (int i = 0; i < 100 && !Answers(); i++)
+            for (int i = 0; i < 100 && !Listening(Port); i++)
             {
                 Thread.Sleep(100);
             }
@@ -56,12 +56,16 @@ namespace Fendanor.Tests
             return port;
         }
 
-        private bool Answers()
+        /// <summary>
+        /// 本机的端口上是否有程序在监听
+        /// </summary>
+        public static bool Listening(int port)
         {
             try
             {
-                using (new TcpClient("127.0.0.1", Port))
+                using (TcpClient client = new TcpClient())
                 {
+                    client.Connect(IPAddress.Loopback, port);
                     return true;
                 }
             }
