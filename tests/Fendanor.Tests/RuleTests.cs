@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Security.Cryptography;
 using Fendanor.Data;
 using Fendanor.Model;
 using Fendanor.Utility;
@@ -31,6 +33,47 @@ namespace Fendanor.Tests
             string link = ApiUtil.CreateLinkString(parms);
             Assert.Equal("k1=v1&k2=v2", link);
             Assert.Equal("0f51a474f2e8a9e94af47270516681c9", ApiUtil.Sign(link + "secret", "utf-8"));
+        }
+
+        [Fact]
+        public void SignedFormSendsNoKeyAndSignsWhatItSends()
+        {
+            string oldKey = ApiConfig.Key;
+            ApiConfig.Key = "secret";
+            try
+            {
+                var parms = new Dictionary<string, string> { { "k1", "v1" }, { "remark", "" }, { "name", "O'Neil<b>" } };
+                string html = ApiUtil.BuildRequest(parms, "POST", "member/addConsume.php");
+                Assert.DoesNotContain("secret", html);
+                Assert.DoesNotContain("remark", html);
+                Assert.Contains("value='O&#39;Neil&lt;b&gt;'", html);
+                string sign = ApiUtil.Sign("k1=v1&name=O'Neil<b>&key=secret", "utf-8");
+                Assert.Contains("name='sign' value='" + sign + "'", html);
+                Assert.Equal(3, parms.Count);
+            }
+            finally
+            {
+                ApiConfig.Key = oldKey;
+            }
+        }
+
+        [Fact]
+        public void DecryptFileKeepsTheFileWhenItIsNoCiphertext()
+        {
+            string path = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllText(path, "桌号 8");
+                AppUtility.EncryptFile(path);
+                AppUtility.DecryptFile(path);
+                Assert.Equal("桌号 8", File.ReadAllText(path));
+                Assert.ThrowsAny<CryptographicException>(() => AppUtility.DecryptFile(path));
+                Assert.Equal("桌号 8", File.ReadAllText(path));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
     }
 }

@@ -84,13 +84,17 @@ namespace Fendanor.Utility
             
             if (!String.IsNullOrEmpty(ApiConfig.Key)&&sPara.Count>0)
             {
+                //去掉空值后签名，签名覆盖的就是发送的参数
+                sPara = FilterPara(sPara);
+
                 //加入key
                 sPara.Add("key", ApiConfig.Key);
 
                 //生成签名
                 string mysign = BuildRequestMysign(sPara);
 
-                sPara = FilterPara(sPara);
+                //key只参与签名，不随请求发送
+                sPara.Remove("key");
 
                 //签名结果加入请求提交参数组中
                 sPara.Add("sign", mysign);
@@ -215,7 +219,7 @@ namespace Fendanor.Utility
 
             foreach (KeyValuePair<string, string> temp in dicPara)
             {
-                sbHtml.Append("<input type='hidden' name='" + temp.Key + "' value='" + temp.Value + "'/>");
+                sbHtml.Append("<input type='hidden' name='" + temp.Key + "' value='" + WebUtility.HtmlEncode(temp.Value) + "'/>");
             }
 
             //submit按钮控件请不要含有name属性

@@ -159,22 +159,25 @@ namespace Fendanor.Utility
 
             byte[] byt = File.ReadAllBytes(sourceFile);
 
-            using (FileStream fStream = new FileStream(destFile, FileMode.Create, FileAccess.Write))
+            //先解密到内存，成功后才写目的文件，解密失败时源文件（原地解密时即目的文件）保持不变
+            using (MemoryStream mStream = new MemoryStream())
             {
                 try
                 {
-                    using (CryptoStream cStream = new CryptoStream(fStream, dCSP.CreateDecryptor(bKey, bIV), CryptoStreamMode.Write))
+                    using (CryptoStream cStream = new CryptoStream(mStream, dCSP.CreateDecryptor(bKey, bIV), CryptoStreamMode.Write))
                     {
                         cStream.Write(byt, 0, byt.Length);
                         cStream.FlushFinalBlock();
+                        File.WriteAllBytes(destFile, mStream.ToArray());
                     }
                 }
                 catch
                 {
+                    throw;
                 }
                 finally
                 {
-                    fStream.Close();
+                    mStream.Close();
                 }
             }
         }
@@ -381,7 +384,7 @@ namespace Fendanor.Utility
                     }
                     else
                     {
-                        str = str.PadRight(length, paddingStr);
+                        str = str + string.Empty.PadRight(length - strLen, paddingStr);
                     }
                 }
                 else
@@ -392,7 +395,7 @@ namespace Fendanor.Utility
                     }
                     else
                     {
-                        str = str.PadLeft(length, paddingStr);
+                        str = string.Empty.PadLeft(length - strLen, paddingStr) + str;
                     }
                 }
             }
