@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
+using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Fendanor.Data;
 using Fendanor.Model;
 using Fendanor.Utility;
@@ -78,10 +81,43 @@ namespace Fendanor.Tests
             Assert.Equal(80m, mobile.GetMember("0001").money);
             Assert.Equal(80m, mobile.GetAndUpdateMember("0001", true).money);
             Assert.Equal("80.00", Db.Scalar("select money from member where cardNo='0001'"));
+            Assert.True(mobile.GetAndUpdateMember("0002", true).id > 0);
             Assert.True(mobile.UpdateAllMember());
             Assert.Equal("李四", memberService.GetMember("0002").name);
             Assert.True(mobile.DeleteMember("0002"));
             Assert.Null(mobile.GetMember("0002").cardNo);
+            Assert.Null(mobile.GetAndUpdateMember("0002", true));
+            Assert.Null(memberService.GetMember("0002"));
+        }
+
+        [Fact]
+        public void MemberDownloadStopsWhenTheCloudFailsAfterABatch()
+        {
+            SyncMembers();
+            int port = Service.FreePort(), requests = 0;
+            HttpListener server = new HttpListener();
+            server.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            server.Start();
+            ThreadPool.QueueUserWorkItem(_ =>
+            {
+                while (server.IsListening)
+                {
+                    HttpListenerContext ctx = server.GetContext();
+                    byte[] body = Encoding.UTF8.GetBytes(++requests == 1 ? "{\"Result\":1,\"Total\":2,\"Data\":[]}" : "{\"Result\":\"2\"}");
+                    ctx.Response.OutputStream.Write(body, 0, body.Length);
+                    ctx.Response.Close();
+                }
+            });
+            try
+            {
+                ConfigService.MemberSyncServer = "http://127.0.0.1:" + port + "/";
+                Assert.True(Task.Run(() => mobile.UpdateAllMember()).Wait(20000));
+                Assert.Equal(4, requests);
+            }
+            finally
+            {
+                server.Close();
+            }
         }
 
         [Fact]

@@ -22,6 +22,9 @@ namespace Fendanor.Tests
             Assert.True(ConfigService.EMenuEnabled);
             Assert.Equal("1.0.0", ConfigService.SoftVersion);
             Assert.Equal(DateTime.Today.AddDays(-1).AddHours(8), ConfigService.BusBeginTime);
+            Db.Exec("delete from sysconfig where `key` in ('reserveTipMinute','reportWordCount')");
+            ConfigService.Init();
+            Assert.Equal(0, ConfigService.ReserveTipMinute);
         }
 
         [Fact]

@@ -74,6 +74,10 @@ namespace Fendanor.Tests
             DataService ds = new DataService();
             Assert.True(ds.ClearBusinessData(DateTime.Now.AddHours(-1), DateTime.Now.AddHours(1)));
             Assert.Equal("0 0", Db.Scalar("select concat((select count(1) from houserecord),' ',(select count(1) from `order`))"));
+            House(9, DayType());
+            Assert.True(hs.UpdateRecordState(Open(9), 0));
+            Assert.True(ds.ClearBusinessData(DateTime.Now.AddHours(-1), null));
+            Assert.Equal("0", Db.Scalar("select count(1) from houserecord"));
             Assert.True(ds.ResetProductStor());
             Assert.Equal("0", Db.Scalar("select stor from productinfo where productId='P1'"));
             Assert.True(ds.ClearBusinessData(null, null));

@@ -166,6 +166,7 @@ namespace Fendanor.Tests
             Assert.Equal(16m, rules.GetProductPriceByMemberType(beer, 2));
             Assert.Equal(20m, rules.GetProductPriceByMemberType(beer, 0));
             Assert.Equal(20m, rules.GetProductPriceByMemberType(beer, 9));
+            Assert.Equal(20m, rules.GetProductPriceByMemberType(beer, 3));
         }
 
         [Fact]

@@ -67,6 +67,8 @@ namespace Fendanor.Tests
             Assert.Equal(24.5m, os.GetTotalProMoney(rec, 2, false));
             Db.Exec("insert into productmember(productId,mtId,price) values('P1',2,7)");
             Assert.Equal(18.5m, os.GetTotalProMoney(rec, 2, false));
+            Db.Exec("delete from productinfo where productId='P2'");
+            Assert.Equal(30m, os.GetTotalProMoney(rec, 0, false));
         }
     }
 }

@@ -32,6 +32,7 @@ namespace Fendanor.Tests
             Assert.True(products.AddProductType(new ProductType { typeName = "wine", isStor = true, printers = "" }));
             int wine = int.Parse(Db.Scalar("select typeId from productype where typeName='wine'"));
             Assert.True(products.ProductTypeExists("wine", 0));
+            Assert.Equal("1", products.GetNewProductId("", wine));
             Product p = new Product { productId = "3001", prodName = "红酒", outPrice = 88, barcode = "693001", pinyin = "hj", unit = "瓶", prodImage = "", details = "" };
             p.prodType.typeId = wine;
             Assert.True(products.AddProduct(ref p));
@@ -43,6 +44,7 @@ namespace Fendanor.Tests
             Assert.Equal("3001", products.GetProductList("HJ", 0, false, false, false, 1, 10, out total, out isBarCode)[0].productId);
             Assert.False(isBarCode);
             Assert.Equal(3, products.GetProductList("", 0, false, false, false, 1, 10, out total, out isBarCode).Count);
+            Assert.Equal(3, products.GetProductList(null, 0, false, false, false, 1, 10, out total, out isBarCode).Count);
 
             Assert.True(products.DoStock(new ProductStockRecord { productId = "3001", proTypeId = wine, num = 6, inPrice = 40, avgPriceA = 40, stor = 6, userId = 1, time = DateTime.Now }));
             DataRow row = products.GetStockState("红", 0).Rows[0];

@@ -744,14 +744,14 @@ namespace Fendanor.Data
                         {
                             decimal price = Convert.ToDecimal(dt.Rows[i]["price"].ToString());
                             string id = dt.Rows[i]["productId"].ToString();
-                            int type = Convert.ToInt32(dt.Rows[i]["prodType"].ToString());
+                            int type = dt.Rows[i]["prodType"] == DBNull.Value ? 0 : Convert.ToInt32(dt.Rows[i]["prodType"].ToString());
                             int count = Convert.ToInt32(dt.Rows[i]["count"].ToString());
 
                             Product product = new Product();
                             product.outPrice = price;
                             product.productId = id;
                             product.typeId = type;
-                            product.isTemp = Convert.ToBoolean(dt.Rows[i]["isTemp"]);
+                            product.isTemp = dt.Rows[i]["isTemp"] != DBNull.Value && Convert.ToBoolean(dt.Rows[i]["isTemp"]);
                             price = memberService.GetProductPriceByMemberType(product, mtId);
                             totalMoney += price * count;
                         }

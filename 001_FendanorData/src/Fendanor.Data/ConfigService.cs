@@ -716,16 +716,16 @@ namespace Fendanor.Data
                 AutoCheckUpdate = (ConfigService.GetValueByKey(dt, "autoCheckUpdate") == "1")?true:false;
                 IsNewModeOnExchange = (ConfigService.GetValueByKey(dt, "exchangCalMode") == "1") ? true : false;//开启新模式
                 IsCanReckon = (ConfigService.GetValueByKey(dt, "openFailCal") == "1") ? true : false;//计算负局
-                UnLockMode = Convert.ToInt32(ConfigService.GetValueByKey(dt, "unlockMode"));//解锁模式 0-24:00  1-当日营业日
+                UnLockMode = Convert.ToInt32(ConfigService.GetValueByKey(dt, "unlockMode", "0"));//解锁模式 0-24:00  1-当日营业日
                 IsShowUpdateStartTimeButton = (ConfigService.GetValueByKey(dt, "showUpdateStartTime") == "1") ? true : false;//显示修改营业时间按钮 
                 IsMoneyRound = (ConfigService.GetValueByKey(dt, "checkMoneyRound") == "1") ? true : false;//开启金额小数点精准
                 IsBeginTimeLimit = (ConfigService.GetValueByKey(dt, "beginTimeLimit") == "1") ? true : false;//是否启用逆时长开台限制
                 ClearStateEnabled = (ConfigService.GetValueByKey(dt, "clearStateEnabled") == "1") ? true : false;//是否启用清台通电
-                PlayHostLimit = Convert.ToInt32(ConfigService.GetValueByKey(dt, "playHostLimit"));//单个客户上机限制
-                PlayNumLimit = Convert.ToInt32(ConfigService.GetValueByKey(dt, "playNumLimit"));//多客户上机限制
+                PlayHostLimit = Convert.ToInt32(ConfigService.GetValueByKey(dt, "playHostLimit", "0"));//单个客户上机限制
+                PlayNumLimit = Convert.ToInt32(ConfigService.GetValueByKey(dt, "playNumLimit", "0"));//多客户上机限制
 
-                AutoCalTime = Convert.ToInt32(ConfigService.GetValueByKey(dt, "autoCalMinute"));//自动计算时间
-                AutoCancelReserve = Convert.ToInt32(ConfigService.GetValueByKey(dt, "autoCancelReserve"));//自动取消预约时间
+                AutoCalTime = Convert.ToInt32(ConfigService.GetValueByKey(dt, "autoCalMinute", "0"));//自动计算时间
+                AutoCancelReserve = Convert.ToInt32(ConfigService.GetValueByKey(dt, "autoCancelReserve", "0"));//自动取消预约时间
                 AutoBackupEnabled = (ConfigService.GetValueByKey(dt, "dataBackupEnabled") == "1") ? true : false;//自动备份功能是否启用
 
                 ShowWinHost = (ConfigService.GetValueByKey(dt, "showWinHost") == "1") ? true : false;//显示冠军机标志
@@ -747,9 +747,9 @@ namespace Fendanor.Data
                 OverDays = Convert.ToInt32(ConfigService.GetValueByKey(dt, "overDays"));//适用期限
                 ApiHost = ConfigService.GetValueByKey(dt, "apiHost");//Api服务器地址
 
-                ReportColumnWidth = Convert.ToSingle(ConfigService.GetValueByKey(dt, "reportColumnWidth"));
-                ReportMarginLeft = Convert.ToSingle(ConfigService.GetValueByKey(dt, "reportMarginLeft"));
-                ReportWordCount = Convert.ToInt32(ConfigService.GetValueByKey(dt, "reportWordCount"));
+                ReportColumnWidth = Convert.ToSingle(ConfigService.GetValueByKey(dt, "reportColumnWidth", "0"));
+                ReportMarginLeft = Convert.ToSingle(ConfigService.GetValueByKey(dt, "reportMarginLeft", "0"));
+                ReportWordCount = Convert.ToInt32(ConfigService.GetValueByKey(dt, "reportWordCount", "0"));
                 ReportPrinter = ConfigService.GetValueByKey(dt, "reportPrinter");
                 AutoPrintTime = ConfigService.GetValueByKey(dt, "autoPrintTime");
                 AutoPrintReport = ConfigService.GetValueByKey(dt, "autoPrintReport");
@@ -773,9 +773,9 @@ namespace Fendanor.Data
                 }
                 
                 RuleHouseEnabled = ConfigService.GetValueByKey(dt, "ruleHouseEnabled") == "1";
-                RuleHouseMode = Convert.ToSingle(ConfigService.GetValueByKey(dt, "ruleHouseMode"));
+                RuleHouseMode = Convert.ToSingle(ConfigService.GetValueByKey(dt, "ruleHouseMode", "0"));
                 RuleProductEnabled = ConfigService.GetValueByKey(dt, "ruleProductEnabled") == "1";
-                RuleProductMode = Convert.ToSingle(ConfigService.GetValueByKey(dt, "ruleProductMode"));
+                RuleProductMode = Convert.ToSingle(ConfigService.GetValueByKey(dt, "ruleProductMode", "0"));
 
                 MobileHost = ConfigService.GetValueByKey(dt, "mobileHost");
                 MobileEnabled = ConfigService.GetValueByKey(dt, "mobileViewEnabled") == "1";
@@ -788,7 +788,7 @@ namespace Fendanor.Data
                 IsCanBuyOnClear = ConfigService.GetValueByKey(dt, "isCanBuyOnClear") == "1";
                 IsPublishHouseName = ConfigService.GetValueByKey(dt, "isPublishHouseName")=="1";
 
-                ReserveTipMinute = Convert.ToInt32(ConfigService.GetValueByKey(dt, "reserveTipMinute"));
+                ReserveTipMinute = Convert.ToInt32(ConfigService.GetValueByKey(dt, "reserveTipMinute", "0"));
 
 
                 //延时锁时分钟数
@@ -832,12 +832,12 @@ namespace Fendanor.Data
             }
         }
 
-        private static string GetValueByKey(DataTable dt,string key){
+        private static string GetValueByKey(DataTable dt,string key,string defaultValue = ""){
             DataRow[] rows = dt.Select("key='"+key+"'");
             if (rows.Length > 0) {
                 return rows[0]["value"].ToString();
             }
-            return String.Empty;
+            return defaultValue;
         }
 
     }

@@ -16,8 +16,8 @@ namespace Fendanor.Data
 
             if (beginTime.HasValue || endTime.HasValue) {
                 List<MySqlParameter> paras = new List<MySqlParameter>();
-                paras.Add(new MySqlParameter("@beginTime", beginTime.Value));
-                paras.Add(new MySqlParameter("@endTime", endTime.Value));
+                paras.Add(new MySqlParameter("@beginTime", beginTime ?? DateTime.MinValue));
+                paras.Add(new MySqlParameter("@endTime", endTime ?? DateTime.MaxValue));
 
                 return ExecProcedure("clearBusDataByTime", paras.ToArray());
             }

@@ -440,7 +440,7 @@ namespace Fendanor.Data
                     else
                     {
                         MemberRule mr = GetMemberRuleByID(mtId);
-                        if(mr.id>0)
+                        if(mr.id>0 && mr.proDiscount>0)
                         {
                             price = price * (mr.proDiscount / 10M);
                         }

@@ -294,7 +294,7 @@ namespace Fendanor.Data
                     {
                         break;
                     }
-                } while (retryCount < 3 || total > 0);
+                } while (retryCount < 3);
             }
             catch (Exception ex)
             {
@@ -316,7 +316,7 @@ namespace Fendanor.Data
             foreach (JToken item in objData.Children())
             {
                 Member member = this.FillMember(item);
-                flag = flag && this.memberService.UpdateMember(member);
+                flag = this.memberService.UpdateMember(member) && flag;
             }
 
             return flag;
@@ -343,7 +343,7 @@ namespace Fendanor.Data
                 {
                     for (int i = 0; i < list.Count; i++)
                     {
-                        flag = flag && this.UploadMember(list[i]);
+                        flag = this.UploadMember(list[i]) && flag;
                     }
                 }
             }
@@ -420,13 +420,14 @@ namespace Fendanor.Data
             if (ConfigService.MemberSyncEnabled)
             {
                 Member memberOnline = this.GetMember(cardNo);
-                if (memberOnline != null && memberOnline.id > 0)
+                if (memberOnline != null && memberOnline.cardNo != null)
                 {
                     this.memberService.UpdateMember(memberOnline);
+                    memberOnline.id = this.memberService.GetMemberIdByCardNo(memberOnline.cardNo);
                 }
                 else if (memberOnline != null && memberOnline.id == 0)
                 {
-                    this.memberService.DeleteMember(memberOnline.id);
+                    this.memberService.DeleteMember(member != null && member.cardNo == cardNo ? member.id : 0);
                     memberOnline = null;
                 }
 

@@ -123,6 +123,7 @@ namespace Fendanor.Data
             }
             catch (MySql.Data.MySqlClient.MySqlException E)
             {
+                connection.Close();
                 throw E;
             }
         }
@@ -147,6 +148,7 @@ namespace Fendanor.Data
             }
             catch (MySql.Data.MySqlClient.MySqlException E)
             {
+                conn.Close();
                 throw E;
             }
 

@@ -36,7 +36,7 @@ namespace Fendanor.Data
             DataTable dt = new DataTable();
 
             MySqlParameter para = new MySqlParameter("@keyword", keyword);
-            MySqlParameter para2 = new MySqlParameter("@keyword", "%" + keyword.ToLower() + "%");
+            MySqlParameter para2 = new MySqlParameter("@keyword", "%" + (keyword ?? string.Empty).ToLower() + "%");
             //barcode
             string barWhereQuery = string.Empty;
             if (!string.IsNullOrEmpty(keyword))
@@ -570,7 +570,7 @@ namespace Fendanor.Data
                     productId = preProductId;
 
                 int intProductId = 0;
-                if (!string.IsNullOrEmpty(productId) && int.TryParse(productId, out intProductId))
+                if (string.IsNullOrEmpty(productId) || int.TryParse(productId, out intProductId))
                 {
                     intProductId++;
                 }

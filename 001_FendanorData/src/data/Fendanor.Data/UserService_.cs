@@ -257,7 +257,7 @@ namespace Fendanor.Data
         }
 
         /// <summary>
-        /// 只保留以","分隔的整数编号
+        /// 只保留以","分隔的整数编号，一个也没有时为 NULL（in 列表不匹配任何行）
         /// </summary>
         private static string ToIdList(string ids)
         {
@@ -270,7 +270,7 @@ namespace Fendanor.Data
                     list.Add(value.ToString());
                 }
             }
-            return string.Join(",", list.ToArray());
+            return list.Count > 0 ? string.Join(",", list.ToArray()) : "NULL";
         }
 
         #region 增加、删除、修改
