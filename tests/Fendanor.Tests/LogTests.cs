@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using Fendanor.Data;
 using Fendanor.Model;
 using Xunit;
@@ -33,6 +35,22 @@ namespace Fendanor.Tests
             HouseService hs = new HouseService();
             Assert.True(hs.AddCallRecord(new CallRecord { houseId = "9", tmCode = "T", Time = DateTime.Now, userId = 1 }));
             Assert.Equal("T", hs.GetCallRecordList("9", DateTime.Now.AddHours(-1), null, 1, 20, out n).Single().tmCode);
+        }
+
+        [Fact]
+        public void PrintLogKeepsItsTimeUnderAUsCulture()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+            try
+            {
+                Assert.True(LogService.PrintLog(new DateTime(2026, 12, 10, 13, 55, 45), "1", "8", "check"));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+            Assert.Equal("2026-12-10 13:55:45", Db.Scalar("select date_format(time,'%Y-%m-%d %T') from printlog"));
         }
 
         [Fact]

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
+using System.Threading;
 using Fendanor.Data;
 using Fendanor.Model;
 using Xunit;
@@ -206,6 +208,23 @@ namespace Fendanor.Tests
             Db.Exec("update member set score=30");
             Assert.True(members.ClearMemberScore());
             Assert.Equal("0", members.GetMemberScore("0001"));
+        }
+
+        [Fact]
+        public void ExchangeRecordsAreFoundByTimeUnderAUsCulture()
+        {
+            ExchangeRecordService records = new ExchangeRecordService();
+            Assert.True(records.InsertExchangeRecord(new ExchangeRecord { mid = ShopData.Member(0, 0), score = 10, proId = "1001", proNum = 1, userId = 1 }));
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+            try
+            {
+                Assert.Single(records.GetExchangeRecord("0001", "", 2, DateTime.Now.AddHours(-1), DateTime.Now.AddHours(1)));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]

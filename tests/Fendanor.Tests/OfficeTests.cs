@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Text;
+using System.Threading;
 using Fendanor.Data;
 using Fendanor.Model;
 using Fendanor.Utility;
@@ -134,6 +136,23 @@ namespace Fendanor.Tests
             Assert.True(payments.EditPaymentType(rent, "rents", 1));
             Assert.Single(payments.GetPaymentType("", 1).Rows);
             Assert.True(payments.DeletePaymentType(rent));
+        }
+
+        [Fact]
+        public void PaymentTotalReadsTheRangeUnderAUsCulture()
+        {
+            PaymentService payments = new PaymentService();
+            Assert.True(payments.InsertPayment(new Payment { payTime = DateTime.Now, typeId = 1, money = -50, userId = 1, remark = "" }));
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+            try
+            {
+                Assert.Equal(-50m, payments.GetPaymentTotal(1, DateTime.Now.AddHours(-1), DateTime.Now.AddHours(1), true));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         #endregion

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Fendanor.Data;
 using Fendanor.Model;
@@ -74,6 +76,26 @@ namespace Fendanor.Tests
             Assert.Equal(24, hours.Rows.Count);
             Assert.Equal("1 1", Values(hours.Select("tm='14:00 - 15:00'")[0], "openNum") + " " + Values(hours.Select("tm='18:00 - 19:00'")[0], "checkNum"));
             Assert.Equal("50.00", Values(rs.GetDepositRecordReport(null, null, "8", 1, 20, out n).Rows[0], "money"));
+        }
+
+        [Fact]
+        public void DateRangesFilterAlikeUnderAUsCulture()
+        {
+            Settle(At(18));
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+            try
+            {
+                Assert.Equal("2 10", Values(rs.GetProductReport(0, "P1", from, to, 1, 20, out n).Rows[0], "saleNum", "inNum"));
+                Assert.Equal("啤酒 2 25.00", Values(rs.GetProductTypeReport(from, to, busBegin, 0, 0, 1, 20, out n).Rows[0], "prodName", "saleCount", "saleMoney"));
+                Assert.Equal("100.00 1", Values(rs.GetMemberConsumeReport(from, to, "M1", 0, 1, 20, out n).Rows[0], "totalMoney", "consumeNum"));
+                Assert.Equal("啤酒 25.00", Values(new OrderService().GetOrderDetailList(from, to, 0, "P1", "admin", false, false, 1, 20, out n).Rows[0], "prodName", "miniTotal"));
+                Assert.Equal("啤酒 1", Values(new OrderService().GetReturnDetailList(DateTime.Now.AddHours(-1), DateTime.Now.AddHours(1), 0, "admin", "P1", 1, 20, out n).Rows[0], "prodName", "count"));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]

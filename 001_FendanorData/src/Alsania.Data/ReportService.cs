@@ -674,13 +674,13 @@ namespace Fendanor.Data
             string stockWhere = string.Empty;
             if (startTime != null)
             {
-                saleWhere += " and hr.checkoutTime >='" + startTime.Value + "'";
-                stockWhere += " and time >='" + startTime.Value + "'";
+                saleWhere += " and hr.checkoutTime >='" + startTime.Value.ToString("yyyy-MM-dd HH:mm:ss") + "'";
+                stockWhere += " and time >='" + startTime.Value.ToString("yyyy-MM-dd HH:mm:ss") + "'";
             }
             if (endTime != null)
             {
-                saleWhere += " and hr.checkoutTime <='" + endTime.Value + "'";
-                stockWhere += " and time <='" + endTime.Value + "'";
+                saleWhere += " and hr.checkoutTime <='" + endTime.Value.ToString("yyyy-MM-dd HH:mm:ss") + "'";
+                stockWhere += " and time <='" + endTime.Value.ToString("yyyy-MM-dd HH:mm:ss") + "'";
             }
 
             strSql = strSql.Replace("{saleWhere}", saleWhere).Replace("{stockWhere}", stockWhere);
@@ -784,11 +784,11 @@ namespace Fendanor.Data
 
             if (startTime != null)
             {
-                strSql += " and hr.checkoutTime >='" + startTime.Value + "'";
+                strSql += " and hr.checkoutTime >='" + startTime.Value.ToString("yyyy-MM-dd HH:mm:ss") + "'";
             }
             if (endTime != null)
             {
-                strSql += " and hr.checkoutTime <='" + endTime.Value + "'";
+                strSql += " and hr.checkoutTime <='" + endTime.Value.ToString("yyyy-MM-dd HH:mm:ss") + "'";
             }
 
             strSql += " ) temp GROUP BY productId,mdDate ) result ON pt.typeId = result.typeId";
@@ -916,16 +916,16 @@ namespace Fendanor.Data
             string where3 = string.Empty;
             if (startTime != null)
             {
-                where1 += " and checkoutTime >= '" + startTime.Value + "'";
-                where2 += " and time >= '" + startTime.Value + "'";
-                where3 += " and time >= '" + startTime.Value + "'";
+                where1 += " and checkoutTime >= '" + startTime.Value.ToString("yyyy-MM-dd HH:mm:ss") + "'";
+                where2 += " and time >= '" + startTime.Value.ToString("yyyy-MM-dd HH:mm:ss") + "'";
+                where3 += " and time >= '" + startTime.Value.ToString("yyyy-MM-dd HH:mm:ss") + "'";
             }
 
             if (endTime != null)
             {
-                where1 += " and checkoutTime <= '" + endTime.Value + "'";
-                where2 += " and time <= '" + endTime.Value + "'";
-                where3 += " and time <= '" + endTime.Value + "'";
+                where1 += " and checkoutTime <= '" + endTime.Value.ToString("yyyy-MM-dd HH:mm:ss") + "'";
+                where2 += " and time <= '" + endTime.Value.ToString("yyyy-MM-dd HH:mm:ss") + "'";
+                where3 += " and time <= '" + endTime.Value.ToString("yyyy-MM-dd HH:mm:ss") + "'";
             }
 
             strSql = strSql.Replace("{where1}", where1).Replace("{where2}", where2).Replace("{where3}", where3);

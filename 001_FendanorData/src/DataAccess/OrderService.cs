@@ -676,11 +676,11 @@ namespace Fendanor.Data
 
             if (startTime.HasValue)
             {
-                sql += " and h.checkoutTime >= '" + startTime + "' ";
+                sql += " and h.checkoutTime >= '" + startTime.Value.ToString("yyyy-MM-dd HH:mm:ss") + "' ";
             }
             if (endTime.HasValue)
             {
-                sql += " and h.checkoutTime <= '" + endTime + "' ";
+                sql += " and h.checkoutTime <= '" + endTime.Value.ToString("yyyy-MM-dd HH:mm:ss") + "' ";
             }
             if (!string.IsNullOrEmpty(userName))
             {
@@ -795,11 +795,11 @@ namespace Fendanor.Data
 
             if (startTime.HasValue)
             {
-                sql += " and ro.time >= '" + startTime + "' ";
+                sql += " and ro.time >= '" + startTime.Value.ToString("yyyy-MM-dd HH:mm:ss") + "' ";
             }
             if (endTime.HasValue)
             {
-                sql += " and ro.time <= '" + endTime + "' ";
+                sql += " and ro.time <= '" + endTime.Value.ToString("yyyy-MM-dd HH:mm:ss") + "' ";
             }
 
             if (typeId > 0)

@@ -24,7 +24,7 @@ namespace Fendanor.Data
         public decimal GetPaymentTotal(int userId, DateTime startTime, DateTime endTime, bool isPayment)
         {
             decimal total = 0;
-            string safeSql = "select ifnull(sum(money),0) as total from payment where payTime <= '" + endTime + "' and payTime >= '" + startTime + "' and userId= " + userId;
+            string safeSql = "select ifnull(sum(money),0) as total from payment where payTime <= '" + endTime.ToString("yyyy-MM-dd HH:mm:ss") + "' and payTime >= '" + startTime.ToString("yyyy-MM-dd HH:mm:ss") + "' and userId= " + userId;
             if (isPayment)
             {
                 safeSql += " and money < 0 ";

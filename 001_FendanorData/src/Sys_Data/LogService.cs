@@ -10,7 +10,7 @@ namespace Fendanor.Data
     {
         public static bool PrintLog(DateTime time, string userId, string houseId, string remark)
         {
-            string sql = string.Format("insert into printLog(time,userId,houseId,remark) values('{0}','{1}','{2}','{3}')", time, Escape(userId), Escape(houseId), Escape(remark));
+            string sql = string.Format("insert into printLog(time,userId,houseId,remark) values('{0}','{1}','{2}','{3}')", time.ToString("yyyy-MM-dd HH:mm:ss"), Escape(userId), Escape(houseId), Escape(remark));
             return MySqlHelper.ExecuteNonQuery(sql) > 0 ? true : false;
         }
 

@@ -59,11 +59,11 @@ namespace Fendanor.Data
 
             if (startTime.HasValue)
             {
-                sql = sql + " and er.time >= '" + startTime.Value + "'";
+                sql = sql + " and er.time >= '" + startTime.Value.ToString("yyyy-MM-dd HH:mm:ss") + "'";
             }
             if (endTime.HasValue)
             {
-                sql = sql + " and er.time <= '" + endTime.Value + "'";
+                sql = sql + " and er.time <= '" + endTime.Value.ToString("yyyy-MM-dd HH:mm:ss") + "'";
             }
 
             if (proInfo != string.Empty)

@@ -1449,7 +1449,7 @@ namespace Fendanor.Data
             List<Reserve> list = new List<Reserve>();
             if (ConfigService.ReserveTipMinute >= 0)
             {
-                string sql = "select id,name,mobile,useTime,houseId from reserve where useTime <='" + DateTime.Now.AddMinutes(ConfigService.ReserveTipMinute) + "'";
+                string sql = "select id,name,mobile,useTime,houseId from reserve where useTime <='" + DateTime.Now.AddMinutes(ConfigService.ReserveTipMinute).ToString("yyyy-MM-dd HH:mm:ss") + "'";
                 DataTable dt = MySqlHelper.ExecuteDataTable(sql);
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
