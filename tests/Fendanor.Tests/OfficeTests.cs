@@ -166,6 +166,7 @@ namespace Fendanor.Tests
             Assert.True(remarks.AddRemark(new CustomRemark { remark = "少辣", pinyin = "sl" }));
             Assert.True(remarks.AddRemark(new CustomRemark { remark = "免葱", pinyin = "mc" }));
             CustomRemark r = Assert.Single(remarks.GetRemarkList("辣"));
+            Assert.Equal(r.id, Assert.Single(remarks.GetRemarkList("s")).id);
             r.remark = "微辣";
             Assert.True(remarks.UpdateRemark(r));
             Assert.Equal("微辣", remarks.GetRemarkById(r.id));

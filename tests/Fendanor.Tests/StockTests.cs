@@ -247,6 +247,14 @@ namespace Fendanor.Tests
             Assert.Equal(1, total);
         }
 
+        [Fact]
+        public void MaterialSearchesFindTheStartOfThePinyin()
+        {
+            Db.Exec("update materials set name='麦芽',pinyin='my' where id=1");
+            Assert.Single(materials.GetMaterial(0, "m").Rows);
+            Assert.Single(materials.GetMaterialList(0, "m").Rows);
+        }
+
         #endregion
     }
 }

@@ -38,7 +38,7 @@ namespace Fendanor.Data
             }
             else if (!string.IsNullOrEmpty(keyword))
             {
-                sql += " and (m.name like '%" + Escape(keyword) + "%' or m.pinyin like '%"+Escape(keyword)+"')";
+                sql += " and (m.name like '%" + Escape(keyword) + "%' or m.pinyin like '%"+Escape(keyword)+"%')";
             }
            return MySqlHelper.ExecuteDataTable(sql);
         }
@@ -336,7 +336,7 @@ namespace Fendanor.Data
             }
             else if (!string.IsNullOrEmpty(keyword))
             {
-                sql += " and (a.name like '%" + Escape(keyword) + "%' or a.pinyin like '%" + Escape(keyword) + "')";
+                sql += " and (a.name like '%" + Escape(keyword) + "%' or a.pinyin like '%" + Escape(keyword) + "%')";
             }
             return MySqlHelper.ExecuteDataTable(sql);
         }

@@ -16,7 +16,7 @@ namespace Fendanor.Data
             if (!String.IsNullOrEmpty(keyword))
             {
                 string safeKeyword = global::MySql.Data.MySqlClient.MySqlHelper.EscapeString(keyword);
-                sql += " where remark like '%" + safeKeyword + "%' or pinyin like '%" + safeKeyword + "'";
+                sql += " where remark like '%" + safeKeyword + "%' or pinyin like '%" + safeKeyword + "%'";
             }
             List<CustomRemark> list = new List<CustomRemark>();
             DataTable dt = MySqlHelper.ExecuteDataTable(sql);
