@@ -117,20 +117,20 @@ namespace Fendanor.Tests
         }
 
         /// <summary>
-        /// 会员 M1（2 级，酒水 8 折；余额 200，积分 10）14:00-16:30 用 8 号包厢、点 P1×2，结账：
-        /// 房费 75 + 商品 25 = 100，现金 87.5，会员卡 12.5，得 10 分
+        /// 会员 M1（2 级，酒水 8 折；余额 200，积分 10，计次卡剩 5 次）14:00-16:30 用 8 号包厢、点 P1×2，结账：
+        /// 房费 75 + 商品 25 = 100，现金 87.5，会员卡 12.5，得 10 分，扣 killNum 次
         /// </summary>
-        private HouseRecord CheckOut()
+        private HouseRecord CheckOut(int killNum = 0)
         {
             Goods();
-            Db.Exec("insert into member(cardNo,name,level,money,score,regTime) values('M1','张三',2,200,10,now())");
+            Db.Exec("insert into member(cardNo,name,level,money,score,isNum,num,regTime) values('M1','张三',2,200,10,1,5,now())");
             Db.Exec("insert into producttypemember(ptId,mtId,discount) values(1,2,8)");
             int type = DayType();
             House(8, type);
             int rec = Open(8);
             Assert.True(hs.StartCalTime(rec, 8, At(14), 0, type));
             Order order = Buy(rec, "P1", 2);
-            HouseRecord record = new HouseRecord { id = rec, houseId = 8, cardId = "M1", userId = "1", orderId = order.orderId.ToString(), startDate = At(14), endDate = At(16, 30), checkoutTime = DateTime.Now.AddMinutes(-1), houseMoney = 75, productMoney = 25, totalMoney = 100, pay0 = 87.5m, pay2 = 12.5m, getScore = 10 };
+            HouseRecord record = new HouseRecord { id = rec, houseId = 8, cardId = "M1", userId = "1", orderId = order.orderId.ToString(), startDate = At(14), endDate = At(16, 30), checkoutTime = DateTime.Now.AddMinutes(-1), houseMoney = 75, productMoney = 25, totalMoney = 100, pay0 = 87.5m, pay2 = 12.5m, getScore = 10, killNum = killNum };
             Assert.True(hrs.CheckOrder(record));
             return record;
         }
@@ -156,6 +156,15 @@ namespace Fendanor.Tests
             Assert.Equal(0, hs.GetHouseState("8"));
             Assert.True(hs.ClearHouse(8));
             Assert.True(hs.GetHouseInfoById(8).isClear);
+        }
+
+        [Fact]
+        public void RevokeCheckGivesBackTheUsesOfACountCard()
+        {
+            HouseRecord record = CheckOut(2);
+            Assert.Equal("3", Db.Scalar("select num from member"));
+            Assert.True(hrs.RevokeCheck(record));
+            Assert.Equal("5", Db.Scalar("select num from member"));
         }
 
         [Fact]

@@ -517,6 +517,11 @@ namespace Fendanor.Data
                     string strUpdateMemberInfo = "update member set isUpload=0,consumeMoney=consumeMoney-" + money + ",score=score-" + record.getScore + ",money=money+" + record.pay2 + " where cardNo='" + Escape(record.cardId) + "'";
                     command.CommandText = strUpdateMemberInfo;
                     command.ExecuteNonQuery();
+                    if (record.killNum > 0)
+                    {
+                        command.CommandText = "update member set num=num+" + record.killNum + " where isNum=1 and cardNo='" + Escape(record.cardId) + "'";
+                        command.ExecuteNonQuery();
+                    }
                 }
                 //反结账
                 if (!string.IsNullOrEmpty(record.orderId))
