@@ -89,6 +89,9 @@ namespace Fendanor.Tests
                 Assert.Equal("2 10", Values(rs.GetProductReport(0, "P1", from, to, 1, 20, out n).Rows[0], "saleNum", "inNum"));
                 Assert.Equal("啤酒 2 25.00", Values(rs.GetProductTypeReport(from, to, busBegin, 0, 0, 1, 20, out n).Rows[0], "prodName", "saleCount", "saleMoney"));
                 Assert.Equal("100.00 1", Values(rs.GetMemberConsumeReport(from, to, "M1", 0, 1, 20, out n).Rows[0], "totalMoney", "consumeNum"));
+                Assert.Equal("1 2 75.00", Values(rs.GetHouseReport(from, to, "8", 0, 1, 20, out n).Rows[0], "num", "hours", "houseMoney"));
+                Assert.Equal("1", Values(rs.GetHouseTimeReport(from, to, null).Select("tm='14:00 - 15:00'")[0], "openNum"));
+                Assert.Equal("50.00", Values(rs.GetDepositRecordReport(DateTime.Now.AddHours(-1), DateTime.Now.AddHours(1), "8", 1, 20, out n).Rows[0], "money"));
                 Assert.Equal("啤酒 25.00", Values(new OrderService().GetOrderDetailList(from, to, 0, "P1", "admin", false, false, 1, 20, out n).Rows[0], "prodName", "miniTotal"));
                 Assert.Equal("啤酒 1", Values(new OrderService().GetReturnDetailList(DateTime.Now.AddHours(-1), DateTime.Now.AddHours(1), 0, "admin", "P1", 1, 20, out n).Rows[0], "prodName", "count"));
             }

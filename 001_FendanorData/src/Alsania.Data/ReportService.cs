@@ -977,12 +977,12 @@ namespace Fendanor.Data
             string where2 = string.Empty;
             if (startTime != null)
             {
-                where1 += " and checkoutTime >='" + startTime.Value + "' ";
+                where1 += " and checkoutTime >='" + startTime.Value.ToString("yyyy-MM-dd HH:mm:ss") + "' ";
             }
 
             if (endTime != null)
             {
-                where1 += " and checkoutTime <='" + endTime.Value + "' ";
+                where1 += " and checkoutTime <='" + endTime.Value.ToString("yyyy-MM-dd HH:mm:ss") + "' ";
             }
 
             if (houseType > 0)
@@ -1038,11 +1038,11 @@ namespace Fendanor.Data
                 sb.Append("select '").Append(i.ToString().PadLeft(2,'0')).Append(":00 - ").Append(d.ToString().PadLeft(2,'0')).Append(":00' as tm,count(1) as openNum from houserecord where calState=3 and date_format(startDate, '%H') = ").Append(i.ToString());
                 if (startTime != null)
                 {
-                    sb.Append(" and startDate >= '" + startTime.Value + "'");
+                    sb.Append(" and startDate >= '" + startTime.Value.ToString("yyyy-MM-dd HH:mm:ss") + "'");
                 }
                 if (endTime != null)
                 {
-                    sb.Append(" and startDate <= '" + endTime.Value + "'");
+                    sb.Append(" and startDate <= '" + endTime.Value.ToString("yyyy-MM-dd HH:mm:ss") + "'");
                 }
                 if (!string.IsNullOrEmpty(houseId))
                 {
@@ -1066,11 +1066,11 @@ namespace Fendanor.Data
                 sb.Append("select '").Append(i.ToString().PadLeft(2, '0')).Append(":00 - ").Append(d.ToString().PadLeft(2, '0')).Append(":00' as tm,count(1) as checkNum,IFNULL(sum(totalMoney),0) as checkMoney from houserecord where calState=3 and date_format(checkoutTime, '%H') = ").Append(i.ToString());
                 if (startTime != null)
                 {
-                    sb.Append(" and startDate >= '" + startTime.Value + "'");
+                    sb.Append(" and startDate >= '" + startTime.Value.ToString("yyyy-MM-dd HH:mm:ss") + "'");
                 }
                 if (endTime != null)
                 {
-                    sb.Append(" and startDate <= '" + endTime.Value + "'");
+                    sb.Append(" and startDate <= '" + endTime.Value.ToString("yyyy-MM-dd HH:mm:ss") + "'");
                 }
                 if (!string.IsNullOrEmpty(houseId))
                 {
@@ -1105,11 +1105,11 @@ namespace Fendanor.Data
                
                 if (startTime != null)
                 {
-                    sb.Append(" and startDate >= '" + startTime.Value + "'");
+                    sb.Append(" and startDate >= '" + startTime.Value.ToString("yyyy-MM-dd HH:mm:ss") + "'");
                 }
                 if (endTime != null)
                 {
-                    sb.Append(" and startDate <= '" + endTime.Value + "'");
+                    sb.Append(" and startDate <= '" + endTime.Value.ToString("yyyy-MM-dd HH:mm:ss") + "'");
                 }
                 if (!string.IsNullOrEmpty(houseId))
                 {
@@ -1154,12 +1154,12 @@ namespace Fendanor.Data
             string where = string.Empty;
             if (startTime != null)
             {
-                where += " and d.time >='" + startTime.Value + "' ";
+                where += " and d.time >='" + startTime.Value.ToString("yyyy-MM-dd HH:mm:ss") + "' ";
             }
 
             if (endTime != null)
             {
-                where += " and d.time <='" + endTime.Value + "' ";
+                where += " and d.time <='" + endTime.Value.ToString("yyyy-MM-dd HH:mm:ss") + "' ";
             }
 
             if (!string.IsNullOrEmpty(keyword))
