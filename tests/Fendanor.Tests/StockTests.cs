@@ -251,8 +251,13 @@ namespace Fendanor.Tests
         public void MaterialSearchesFindTheStartOfThePinyin()
         {
             Db.Exec("update materials set name='麦芽',pinyin='my' where id=1");
+            Assert.True(materials.DoStock(new MaterialStockRecord { matId = 1, matType = 1, num = 1, rate = 10, price = 5, inPrice = 5, stor = 30, userId = 1, time = DateTime.Now }));
+            int paid = ShopData.Record(1, 0, 3, "");
+            Db.Exec("insert into materialsaledetail(detailId,orderId,matId,num,time) select detailId,orderId,1,3,now() from orderdetail where detailId=" + ShopData.OrderLine(paid, "1001", 20, 1));
             Assert.Single(materials.GetMaterial(0, "m").Rows);
             Assert.Single(materials.GetMaterialList(0, "m").Rows);
+            Assert.Single(materials.GetMaterialStockRecord(null, null, "m", 0, 1, 10, out total).Rows);
+            Assert.Single(materials.GetMaterialSaleDetail(0, "m", null, null, 1, 10, out total).Rows);
         }
 
         #endregion

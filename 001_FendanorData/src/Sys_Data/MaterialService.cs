@@ -380,7 +380,7 @@ namespace Fendanor.Data
             }
             if (!string.IsNullOrEmpty(keyword))
             {
-                sql += " and (m.name like '%" + Escape(keyword) + "%' or m.pinyin like '%" + Escape(keyword) + "')";
+                sql += " and (m.name like '%" + Escape(keyword) + "%' or m.pinyin like '%" + Escape(keyword) + "%')";
             }
 
             sql += " order by hr.checkoutTime desc ";
@@ -413,7 +413,7 @@ namespace Fendanor.Data
                                 left join users u on ms.userId = u.id where 1=1 ";
             if (!string.IsNullOrEmpty(keyword))
             {
-                sql += " and (m.name like '%" + Escape(keyword) + "%' or m.pinyin like '%" + Escape(keyword.ToLower()) + "')";
+                sql += " and (m.name like '%" + Escape(keyword) + "%' or m.pinyin like '%" + Escape(keyword.ToLower()) + "%')";
             }
             if (startTime != null)
             {
