@@ -39,11 +39,11 @@ namespace Fendanor.Data
             }
             if (startTime != null)
             {
-                sqlwhere = sqlwhere + " and hr.checkoutTime >= '" + startTime + "'";
+                sqlwhere = sqlwhere + " and hr.checkoutTime >= '" + startTime.Value.ToString("yyyy-MM-dd HH:mm:ss") + "'";
             }
             if (endTime != null)
             {
-                sqlwhere = sqlwhere + " and hr.checkoutTime <= '" + endTime + "' ";
+                sqlwhere = sqlwhere + " and hr.checkoutTime <= '" + endTime.Value.ToString("yyyy-MM-dd HH:mm:ss") + "' ";
             }
             object obj = MySqlHelper.ExecuteScalar(sqlwhere.Replace("{fields}", " count(1) "));
             totalCount = Convert.ToInt32(obj);
@@ -185,7 +185,7 @@ namespace Fendanor.Data
             string strWhere ="select houseId,sum(sec) as sec,count(1) as count FROM"
                            +"(select tl.houseId,tl.recordId,sum(unix_timestamp(tl.endTime) -unix_timestamp(tl.beginTime)) as sec "
                            +"from timeslice tl left join houserecord hr on tl.recordId=hr.id"
-                           +" where hr.state = 0 and hr.calState = 3 and hr.insertedTime < '" + endTime + "' and hr.insertedTime > '" + startTime + "'"
+                           +" where hr.state = 0 and hr.calState = 3 and hr.insertedTime < '" + endTime.ToString("yyyy-MM-dd HH:mm:ss") + "' and hr.insertedTime > '" + startTime.ToString("yyyy-MM-dd HH:mm:ss") + "'"
                            +"GROUP BY tl.houseId,tl.recordId) temp GROUP BY houseId";
             if (sort > 0)
             {
@@ -587,11 +587,11 @@ namespace Fendanor.Data
             }
             if (startTime != null)
             {
-                sqlwhere = sqlwhere + " and op.time >= '" + startTime + "'";
+                sqlwhere = sqlwhere + " and op.time >= '" + startTime.Value.ToString("yyyy-MM-dd HH:mm:ss") + "'";
             }
             if (endTime != null)
             {
-                sqlwhere = sqlwhere + " and op.time <= '" + endTime + "' ";
+                sqlwhere = sqlwhere + " and op.time <= '" + endTime.Value.ToString("yyyy-MM-dd HH:mm:ss") + "' ";
             }
              if (opType > 0)
             {
@@ -641,11 +641,11 @@ namespace Fendanor.Data
             }
             if (startTime != null)
             {
-                sqlwhere = sqlwhere + " and op.time >= '" + startTime + "'";
+                sqlwhere = sqlwhere + " and op.time >= '" + startTime.Value.ToString("yyyy-MM-dd HH:mm:ss") + "'";
             }
             if (endTime != null)
             {
-                sqlwhere = sqlwhere + " and op.time <= '" + endTime + "' ";
+                sqlwhere = sqlwhere + " and op.time <= '" + endTime.Value.ToString("yyyy-MM-dd HH:mm:ss") + "' ";
             }
           
             object obj = MySqlHelper.ExecuteScalar(sqlwhere.Replace("{fields}", " count(1) "));
