@@ -86,7 +86,7 @@ namespace Fendanor.Data
                 result = cmd.ExecuteScalar();
             }
 
-            return Convert.ToInt32(result) == 1;
+            return Convert.ToInt32(result) > 0;
         }
     }
 }

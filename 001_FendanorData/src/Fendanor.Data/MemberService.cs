@@ -449,7 +449,7 @@ namespace Fendanor.Data
         {
             string sql = "select count(1) from member where cardNo='" + EscapeSql(cardNo) + "' and id <> " + id + "";
             object obj = MySqlHelper.ExecuteScalar(sql);
-            return Convert.ToInt32(obj) == 1;
+            return Convert.ToInt32(obj) > 0;
         }
 
         public bool ClearMemberScore()

@@ -972,7 +972,7 @@ namespace Fendanor.Data
         {
             string sql = "select count(1) from productype where typeName = @typeName and typeId <> " + typeId;
             object obj = MySqlHelper.ExecuteScalar(sql, new MySqlParameter[] { new MySqlParameter("@typeName", typeName) });
-            return Convert.ToInt32(obj) == 1;
+            return Convert.ToInt32(obj) > 0;
         }
         /// <summary>
         /// 分类对应的菜品是否存在

@@ -232,7 +232,7 @@ namespace Fendanor.Data
         {
             string sql = "select count(1) from materialType where typeName='"+Escape(name)+"' and typeId <> "+id;
             object result = MySqlHelper.ExecuteScalar(sql);
-            return Convert.ToInt32(result)==1?true:false;
+            return Convert.ToInt32(result)>0?true:false;
         }
 
         /// <summary>
@@ -245,7 +245,7 @@ namespace Fendanor.Data
         {
             string sql = "select count(1) from materials where name='" + Escape(name) + "' and id <> " + id;
             object result = MySqlHelper.ExecuteScalar(sql);
-            return Convert.ToInt32(result) == 1 ? true : false;
+            return Convert.ToInt32(result) > 0 ? true : false;
         }
 
 
