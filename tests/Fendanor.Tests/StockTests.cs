@@ -79,6 +79,18 @@ namespace Fendanor.Tests
         }
 
         [Fact]
+        public void CloneCopiesThePackageAndTheDeleteFlag()
+        {
+            Product beer = products.GetProductById("1001");
+            beer.package = "套餐";
+            beer.isDelete = true;
+            Product copy = (Product)beer.Clone();
+            Assert.Equal("beer", copy.prodName);
+            Assert.Equal("套餐", copy.package);
+            Assert.True(copy.isDelete);
+        }
+
+        [Fact]
         public void StockStateCountsTodaysSalesAndStockIns()
         {
             int record = ShopData.Record(1, 1, 1, "");

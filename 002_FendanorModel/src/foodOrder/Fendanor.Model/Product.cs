@@ -268,6 +268,8 @@ namespace Fendanor.Model
                 pinyin = pinyin,
                 isPanEveryDay = isPanEveryDay,
                 userId = userId,
+                package = package,
+                isDelete = isDelete,
                 isTempPrice = isTempPrice,
                 isCommission = isCommission,
                 score = score,
