@@ -66,6 +66,32 @@ namespace Fendanor.Tests
         }
 
         /// <summary>
+        /// 更新程序停下或关闭为止；机器忙时，Mono 逐个读进程名之际恰有别的进程退出，CloseMainApp 便报"关闭主程序失败！"：再试，至多 3 次
+        /// </summary>
+        private static UpdateForm RunPastCloseMainApp()
+        {
+            UpdateForm form = RunUntilStopped();
+            for (int tries = 1; tries < 3 && !form.IsDisposed && Label(form) == "关闭主程序失败！"; tries++)
+            {
+                form.Dispose();
+                form = RunUntilStopped();
+            }
+            return form;
+        }
+
+        /// <summary>
+        /// 更新程序停下时的提示
+        /// </summary>
+        private static string UpdaterStoppedAt()
+        {
+            using (UpdateForm form = RunPastCloseMainApp())
+            {
+                Assert.False(form.IsDisposed, "更新程序已更新完毕并关闭");
+                return Label(form);
+            }
+        }
+
+        /// <summary>
         /// 另起一个主程序（替身 stubs/Fendanor），等它在 Fendanor.log 记下第 n 次启动
         /// </summary>
         private static void StartMainProgram(string work, int n)
@@ -162,6 +188,121 @@ namespace Fendanor.Tests
                     Directory.Delete(backup, true);
                 }
                 Directory.Delete(work, true);
+            }
+        }
+
+        /// <summary>
+        /// 一次更新的环境：临时目录 Work 作当前目录，内有主程序替身 Fendanor.exe（未运行）；服务 AlraVan 在运行，
+        /// PATH 前加上 Work/bin，其中 net 的替身把参数记入 Work/net.log，mysqldump 的替身什么也不做；
+        /// 更新服务器提供 names 这些文件（readme.txt 为 "new readme"，程序目录下原为 "old readme"）
+        /// </summary>
+        private sealed class Update : IDisposable
+        {
+            public readonly string App = AppDomain.CurrentDomain.BaseDirectory;
+            public readonly string Work = Path.Combine(Path.GetTempPath(), "fendanor-updater-" + Guid.NewGuid().ToString("N"));
+            private readonly string[] names;
+            private readonly string cwd = Environment.CurrentDirectory;
+            private readonly string path = Environment.GetEnvironmentVariable("PATH");
+            private readonly string version = AppUtility.ReadAppConfig("softVersion");
+            private readonly Process service;
+            private readonly CloudServer cloud;
+
+            public Update(params string[] names)
+            {
+                this.names = names;
+                string files = Path.Combine(Work, "files");
+                string bin = Path.Combine(Work, "bin");
+                Directory.CreateDirectory(files);
+                Directory.CreateDirectory(bin);
+                foreach (string name in names)
+                {
+                    File.WriteAllText(Path.Combine(files, name), name == "readme.txt" ? "new readme" : "#!/bin/sh\nexit 0\n");
+                }
+                File.WriteAllText(App + "readme.txt", "old readme");
+                File.Copy(Path.Combine(Db.Root, "stubs", "Fendanor", "Fendanor.exe"), Path.Combine(Work, "Fendanor.exe"));
+                Script("net", "echo \"$*\" >> '" + Path.Combine(Work, "net.log") + "'");
+                Script("mysqldump", "true");
+                Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
+                Environment.CurrentDirectory = Work;
+                service = Process.Start(new ProcessStartInfo("sh", "-c \"read x\" Fendanor.WindowsService.exe") { UseShellExecute = false, RedirectStandardInput = true });
+                cloud = new CloudServer("--version 1.0.1 --files \"" + files + "\"");
+            }
+
+            /// <summary>
+            /// 可执行的脚本：*.exe 放在 Work（当前目录），其余放在 Work/bin
+            /// </summary>
+            public void Script(string name, string line)
+            {
+                string file = Path.Combine(Work, name.EndsWith(".exe") ? "" : "bin", name);
+                File.WriteAllText(file, "#!/bin/sh\n" + line + "\n");
+                Db.Run("chmod", "+x \"" + file + "\"");
+            }
+
+            /// <summary>
+            /// net 收到的命令，每行一条
+            /// </summary>
+            public string NetCommands
+            {
+                get { return File.Exists(Path.Combine(Work, "net.log")) ? File.ReadAllText(Path.Combine(Work, "net.log")) : ""; }
+            }
+
+            public void Dispose()
+            {
+                cloud.Dispose();
+                service.Kill();
+                foreach (string line in Starts(Work))
+                {
+                    Db.Run("sh", "-c \"kill " + line.Split(' ')[3] + " 2>/dev/null; true\"");
+                }
+                Environment.CurrentDirectory = cwd;
+                Environment.SetEnvironmentVariable("PATH", path);
+                AppUtility.WriteAppConfig("softVersion", version);
+                File.Delete(App + "readme.txt");
+                foreach (string name in names)
+                {
+                    File.Delete(App + name);
+                }
+                string backup = App + "backup_" + DateTime.Now.ToString("yyyy-MM-dd");
+                if (Directory.Exists(backup))
+                {
+                    Directory.Delete(backup, true);
+                }
+                Directory.Delete(Work, true);
+            }
+        }
+
+        [Fact]
+        public void UpdaterUpdatesAlsoWhenTheMainProgramIsNotRunning()
+        {
+            using (Update update = new Update("readme.txt"))
+            {
+                using (UpdateForm form = RunPastCloseMainApp())
+                {
+                    Assert.True(form.IsDisposed, form.IsDisposed ? "" : Label(form));
+                }
+                Assert.Equal("new readme", File.ReadAllText(update.App + "readme.txt"));
+                Assert.Equal("1.0.1", AppUtility.ReadAppConfig("softVersion"));
+                Assert.Single(Starts(update.Work));
+            }
+        }
+
+        [Fact]
+        public void FailedDatabaseUpdateKeepsTheOldFilesAndRestartsTheService()
+        {
+            using (Update update = new Update("readme.txt", "DataBaseUpdate.exe"))
+            {
+                // 当前目录下没有 DataBaseUpdate.exe：启动它时抛出异常
+                Assert.Equal("更新程序时发生未知错误！", UpdaterStoppedAt());
+                Assert.Equal("old readme", File.ReadAllText(update.App + "readme.txt"));
+                Assert.Equal("stop alravan\nstart alravan\n", update.NetCommands);
+
+                // 当前目录下的 DataBaseUpdate.exe 返回 0（成功为 1）
+                File.Delete(update.App + "DataBaseUpdate.exe");
+                update.Script("DataBaseUpdate.exe", "exit 0");
+                Assert.Equal("更新数据库时发生未知错误！", UpdaterStoppedAt());
+                Assert.Equal("old readme", File.ReadAllText(update.App + "readme.txt"));
+                Assert.Equal("stop alravan\nstart alravan\nstop alravan\nstart alravan\n", update.NetCommands);
+                Assert.Equal("1.0.0", AppUtility.ReadAppConfig("softVersion"));
             }
         }
 

@@ -251,7 +251,7 @@ namespace TalvaTro
         /// <returns></returns>
         private bool CloseMainApp()
         {
-            bool isClosgProcess = false;
+            bool isClosgProcess = true;
             try
             {
                 SetUpdateLab("正在关闭主程序...", UpdateState.initializing);
@@ -391,6 +391,10 @@ namespace TalvaTro
                             proc.WaitForExit();
                             if (proc.ExitCode != 1)
                             {
+                                if (isRunning)
+                                {
+                                    AppUtility.StartCmd("", "net start alravan", true);
+                                }
                                 SetUpdateLab("更新数据库时发生未知错误！", UpdateState.error);
                                 ShowExitPanel();
                                 return false;
@@ -400,6 +404,7 @@ namespace TalvaTro
                         {
                             log.log("更新SQL语句:" + ex.Message);
                             log.log(ex.StackTrace);
+                            throw;
                         }
                     }
                     #endregion
@@ -431,6 +436,17 @@ namespace TalvaTro
                     log.log("替换文件:" + ex.Message);
                     log.log(ex.StackTrace);
                     SetUpdateLab("更新程序时发生未知错误！", UpdateState.error);
+                    if (isRunning)
+                    {
+                        try
+                        {
+                            AppUtility.StartCmd("", "net start alravan", true);
+                        }
+                        catch (Exception ex2)
+                        {
+                            log.log("启动服务:" + ex2.Message);
+                        }
+                    }
                    
                     ShowExitPanel();
                     return false;
