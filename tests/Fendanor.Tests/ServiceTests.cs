@@ -115,6 +115,26 @@ namespace Fendanor.Tests
             Assert.Contains("畅销报表", text);
         }
 
+        /// <summary>
+        /// 只写了时的时间（没有“:分”）：服务未启动（isCheck 为 false），AutoPrint、CheckDateTime 各查看一次便返回。
+        /// AutoPrint 在服务的线程上抛出异常会结束整个服务进程；CheckDateTime 出错时就查不到其后的备份时间
+        /// </summary>
+        [Fact]
+        public void TimesWithoutMinutesEndNothing()
+        {
+            string hour = ((DateTime.Now.Hour + 2) % 24).ToString();
+            ConfigService.SetValue("autoPrintTime", hour);
+            ConfigService.SetValue("dataBackupEnabled", "1");
+            ConfigService.SetValue("dataBackupTime", hour + "," + hour + ":30");
+            AlraVan service = new AlraVan();
+            int before = Log().Length;
+            foreach (string method in new[] { "LoadConfig", "AutoPrint", "CheckDateTime" })
+            {
+                typeof(AlraVan).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(service, null);
+            }
+            Assert.DoesNotContain("Index was outside the bounds of the array", Log().Substring(before));
+        }
+
         [Fact]
         public void PrintReportPrintsTheBusinessDayBeforeThePrintNotBeforeTheStart()
         {

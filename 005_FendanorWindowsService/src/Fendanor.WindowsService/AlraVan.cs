@@ -225,7 +225,7 @@ namespace Fendanor.WindowsService
                             continue;
                         }
                         int.TryParse(bt.Split(':')[0], out month);
-                        int.TryParse(bt.Split(':')[1], out day);
+                        int.TryParse(bt.Split(':').Length > 1 ? bt.Split(':')[1] : string.Empty, out day);
                         if (curTime.Hour == month && curTime.Minute == day)
                         {
                             if (!prevBackupTime.HasValue)
@@ -873,7 +873,7 @@ namespace Fendanor.WindowsService
             int month = 0;
             string[] autoPrintTime = ConfigService.AutoPrintTime.Split(':');
             int.TryParse(autoPrintTime[0], out hour);
-            int.TryParse(autoPrintTime[1], out month);
+            int.TryParse(autoPrintTime.Length > 1 ? autoPrintTime[1] : string.Empty, out month);
             do
             {
                 try
