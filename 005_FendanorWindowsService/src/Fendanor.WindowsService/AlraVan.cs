@@ -50,6 +50,8 @@ namespace Fendanor.WindowsService
         private int backupSaveNum = 0;
         //线程运行标志
         private bool isCheck = false;
+        //上传地址 ApiConfig.ApiHost 为各上传线程共用：设定与请求同在此锁内
+        private static readonly object apiLock = new object();
         private System.ComponentModel.IContainer components = null;
         #endregion
 
@@ -63,7 +65,7 @@ namespace Fendanor.WindowsService
             AutoLog = true;
             CanShutdown = true;
             CanStop = true;
-            CanPauseAndContinue = true;
+            CanPauseAndContinue = false;
         }
         #endregion
 
@@ -447,8 +449,12 @@ namespace Fendanor.WindowsService
             dict.Add("pay4", pay4);
             dict.Add("pay5", pay5);
             dict.Add("deviceId", AppUtility.GetMACAddress());
-            ApiConfig.ApiHost = ConfigService.MobileHost;
-            string result = ApiUtil.BuildPostRequest(dict, "forPhoneUpload.php");
+            string result;
+            lock (apiLock)
+            {
+                ApiConfig.ApiHost = ConfigService.MobileHost;
+                result = ApiUtil.BuildPostRequest(dict, "forPhoneUpload.php");
+            }
             string code = string.Empty;
             if (result != string.Empty)
             {
@@ -575,8 +581,12 @@ namespace Fendanor.WindowsService
             do
             {
                 //提交            
-                ApiConfig.ApiHost = ConfigService.MobileHost;
-                string result = ApiUtil.BuildPostRequest(dict, "forPhoneUpload.php");
+                string result;
+                lock (apiLock)
+                {
+                    ApiConfig.ApiHost = ConfigService.MobileHost;
+                    result = ApiUtil.BuildPostRequest(dict, "forPhoneUpload.php");
+                }
                 string code = string.Empty;
                 if (result != string.Empty)
                 {
@@ -737,8 +747,12 @@ namespace Fendanor.WindowsService
             dict.Add("pay3", pay3);
             dict.Add("pay4", pay4);
             dict.Add("pay5", pay5);
-            ApiConfig.ApiHost = ConfigService.MemberSyncServer;
-            string result = ApiUtil.BuildPostRequest(dict, "member/addConsume.php");
+            string result;
+            lock (apiLock)
+            {
+                ApiConfig.ApiHost = ConfigService.MemberSyncServer;
+                result = ApiUtil.BuildPostRequest(dict, "member/addConsume.php");
+            }
             string code = string.Empty;
             if (result != string.Empty)
             {
@@ -845,8 +859,12 @@ namespace Fendanor.WindowsService
             dict.Add("rechargeReturn", expense);
             dict.Add("userName", userName);
             dict.Add("money", money);
-            ApiConfig.ApiHost = ConfigService.MemberSyncServer;
-            string result = ApiUtil.BuildPostRequest(dict, "member/addRecharge.php");
+            string result;
+            lock (apiLock)
+            {
+                ApiConfig.ApiHost = ConfigService.MemberSyncServer;
+                result = ApiUtil.BuildPostRequest(dict, "member/addRecharge.php");
+            }
             string code = string.Empty;
             if (result != string.Empty)
             {
@@ -929,7 +947,7 @@ namespace Fendanor.WindowsService
                 httpServer.Configuration.Routes.MapHttpRoute("DefaultApi", "api/{controller}/{action}");
                 httpServer.Configuration.Routes.MapHttpRoute("GetProductImageList", "api/{controller}/{action}/{proId}", new { proId = System.Web.Http.RouteParameter.Optional });
                 httpServer.Configuration.Routes.MapHttpRoute("GetProductImage", "api/{controller}/{action}/{proId}/{imgName}", new { proId = System.Web.Http.RouteParameter.Optional });
-                httpServer.OpenAsync();
+                httpServer.OpenAsync().Wait();
             }
             catch (Exception ex)
             {
