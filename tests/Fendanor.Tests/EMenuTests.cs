@@ -109,6 +109,14 @@ namespace Fendanor.Tests
                 Assert.Equal("image/png", wc.ResponseHeaders["Content-Type"]);
                 Assert.Equal(Png, wc.DownloadData(service.Url("api/get/houseImage/vip/house_open.png")));
             }
+            // 另一请求正读着同一图片时也能读出
+            using (File.OpenRead(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "images", "product", "10001", "a.png")))
+            using (File.OpenRead(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "images", "houseType", "vip", "house_open.png")))
+            using (WebClient wc = new WebClient())
+            {
+                Assert.Equal(Png, wc.DownloadData(service.Url("api/get/image/10001/a.png")));
+                Assert.Equal(Png, wc.DownloadData(service.Url("api/get/houseImage/vip/house_open.png")));
+            }
             Assert.Equal("商品图片不存在", Error(Get("api/get/image/10001/b.png")));
             Assert.Equal("包厢图片不存在", Error(Get("api/get/houseImage/vip/house_close.png")));
         }
@@ -126,7 +134,10 @@ namespace Fendanor.Tests
         public void WaiterLogsInAndChangesThePassword()
         {
             Assert.Equal("管理员", (string)Ok(Hub(1, new { userId = "admin", userPwd = "7C4A8D09CA3762AF61E59520943DC26494F8941B" })));
-            Ok(Hub(2, new { userId = "admin", userPwd = "654321" }));
+            // 改密码要有原密码（同登录，为其 SHA1）：拿别人的密码改不了
+            Error(Hub(2, new { userId = "admin", userOldPwd = "7110eda4d09e062aa5e4a390b0a572ac0d2c0220", userPwd = "654321" }));
+            Assert.Equal("管理员", (string)Ok(Hub(1, new { userId = "admin", userPwd = "7c4a8d09ca3762af61e59520943dc26494f8941b" })));
+            Ok(Hub(2, new { userId = "admin", userOldPwd = "7c4a8d09ca3762af61e59520943dc26494f8941b", userPwd = "654321" }));
             Assert.Equal("用户名或密码有误", Error(Hub(1, new { userId = "admin", userPwd = "7c4a8d09ca3762af61e59520943dc26494f8941b" })));
             string sha1 = Db.Scalar("select sha1('654321')");
             Assert.Equal("管理员", (string)Ok(Hub(1, new { userId = "admin", userPwd = sha1 })));

@@ -114,7 +114,7 @@ namespace Fendanor.Web.Controllers
                 {
                     return ResponseUtil.Error("商品图片不存在");
                 }
-                FileStream fs = File.Open(filename, FileMode.Open);
+                FileStream fs = File.OpenRead(filename);
                 byte[] datas = new byte[fs.Length];
                 fs.Read(datas, 0, datas.Length);
                 fs.Close();
@@ -141,7 +141,7 @@ namespace Fendanor.Web.Controllers
                 {
                     return ResponseUtil.Error("包厢图片不存在");
                 }
-                FileStream fs = File.Open(filename, FileMode.Open);
+                FileStream fs = File.OpenRead(filename);
                 byte[] datas = new byte[fs.Length];
                 fs.Read(datas, 0, datas.Length);
                 fs.Close();

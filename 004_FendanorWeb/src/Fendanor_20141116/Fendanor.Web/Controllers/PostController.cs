@@ -127,8 +127,9 @@ namespace Fendanor.Web.Controllers
         {
             JObject jo = JObject.FromObject(obj);
             UserService us = new UserService();
+            UserInfo user = us.GetUserInfo(jo["userId"].ToString(), jo["userOldPwd"].ToString().ToLower());
 
-            if (us.ChangePasswordByUserId(jo["userId"].ToString(), AppUtility.SHA1Hash(jo["userPwd"].ToString()).ToLower()))
+            if (user != null && us.ChangePasswordByUserId(jo["userId"].ToString(), AppUtility.SHA1Hash(jo["userPwd"].ToString()).ToLower()))
             {
                 return ResponseUtil.Ok();
             }
