@@ -809,9 +809,10 @@ namespace Fendanor.Data
                     bool isSuccess = false;
                     ThreadStart Printer = new ThreadStart(() =>
                     {
-                        while (!isSuccess)
+                        for (int n = 0; n < 6 && !isSuccess; n++)
                         {
                             isSuccess = ps.PrintFrontOrder(order, houseInfo);
+                            if (!isSuccess) Thread.Sleep(1000);
                         }
                     });
 
@@ -1011,9 +1012,10 @@ namespace Fendanor.Data
                         //时间过长的操作采用单线程处理
                         ThreadStart Printer = new ThreadStart(() =>
                         {
-                            while (!isSuccess)
+                            for (int n = 0; n < 6 && !isSuccess; n++)
                             {
                                 isSuccess = checkPrinter.PrintCheckOrder(order, record, houseInfo);
+                                if (!isSuccess) Thread.Sleep(1000);
                             }
                         });
 
@@ -1450,9 +1452,10 @@ namespace Fendanor.Data
             bool isSuccess = false;
             ThreadStart Printer = new ThreadStart(() =>
             {
-                while (!isSuccess)
+                for (int n = 0; n < 6 && !isSuccess; n++)
                 {
                     isSuccess = ps.PrintStringInKitchen(strList);
+                    if (!isSuccess) Thread.Sleep(1000);
                 }
             });
 
@@ -1508,9 +1511,10 @@ namespace Fendanor.Data
                 bool isSuccess = false;
                 ThreadStart Printer = new ThreadStart(() =>
                 {
-                    while (!isSuccess)
+                    for (int n = 0; n < 6 && !isSuccess; n++)
                     {
                         isSuccess = ps.PrintStringInKitchen(strList);
+                        if (!isSuccess) Thread.Sleep(1000);
                     }
                 });
 
@@ -1562,9 +1566,10 @@ namespace Fendanor.Data
                 bool isSuccess = false;
                 ThreadStart Printer = new ThreadStart(() =>
                 {
-                    while (!isSuccess)
+                    for (int n = 0; n < 6 && !isSuccess; n++)
                     {
                         isSuccess = ps.PrintStringInKitchen(strList);
+                        if (!isSuccess) Thread.Sleep(1000);
                     }
                 });
 

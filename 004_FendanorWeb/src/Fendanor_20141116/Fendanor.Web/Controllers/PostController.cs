@@ -610,9 +610,10 @@ namespace Fendanor.Web.Controllers
                         PrinterManager ps = new PrinterManager();
                         Thread threadCheck = new Thread(new ThreadStart(delegate()
                         {
-                            while (!isSuccess)
+                            for (int n = 0; n < 6 && !isSuccess; n++)
                             {
                                 isSuccess = ps.PrintCheckOrder(order, record, house);
+                                if (!isSuccess) Thread.Sleep(1000);
                             }
                         }));
                         threadCheck.IsBackground = true;
@@ -935,9 +936,10 @@ namespace Fendanor.Web.Controllers
             bool isSuccess = false;
             Thread threadCui = new Thread(new ThreadStart(delegate()
             {
-                while (!isSuccess)
+                for (int n = 0; n < 6 && !isSuccess; n++)
                 {
                     isSuccess = ps.PrintStringInKitchen(strList);
+                    if (!isSuccess) Thread.Sleep(1000);
                 }
             }));
             threadCui.IsBackground = true;
