@@ -704,8 +704,9 @@ namespace Fendanor.Web.Controllers
                             threadOpen.Start();
                         }
                         result += string.Format("{0}台已开台！", houseId);
+                        return ResponseUtil.Ok(result);
                     }
-                    return ResponseUtil.Ok(result);
+                    result += string.Format("{0}台开台失败！", houseId);
                 }
                 else
                 {
@@ -768,8 +769,8 @@ namespace Fendanor.Web.Controllers
             string userId = jo["userId"].ToString();
             string productId = jo["productId"].ToString();
             string _num = jo["num"].ToString();
-            int num = 1;
-            int.TryParse(_num, out num);
+            int num;
+            if (!int.TryParse(_num, out num)) num = 1;
             //包厢信息
             Product product = ts.GetProductById(productId);
             HouseRecordService hrsvc = new HouseRecordService();
