@@ -160,6 +160,27 @@ namespace Fendanor.Tests
         }
 
         [Theory]
+        [InlineData("1,1,0,0", false, 70)]  // 17-18 点 30，18-20 点不在时段内，20-21 点 40
+        [InlineData("1,0,0,0", false, 70)]
+        [InlineData("1,1,0,0", true, 1110)] // 次日 10-22 点 50、22-10 点 80：17-22 点 250，当日 22-8 点 600，次日 8-10 点 160、10-12 点 100
+        [InlineData("1,0,0,0", true, 1110)]
+        public void WholeBandModesGoOnWhereNoBandStarts(string modes, bool nextDayBands, int expected)
+        {
+            if (!nextDayBands)
+            {
+                Assert.Equal(expected, Charge(new ChargMode { Modes = modes, TimeStart1 = 8, TimeEnd1 = 18, Price1 = 30, TimeStart2 = 20, TimeEnd2 = 2, Price2 = 40, HoursMode = 1 }, At(17), At(21)));
+                return;
+            }
+            ChargModeService cms = new ChargModeService();
+            SpecialDay normal1 = cms.GetSpecialDayList().Single(s => s.spName == "Normal1");
+            normal1.spValue = string.Join(",", Enumerable.Range(0, 7).Select(i => i == ((int)D.AddDays(1).DayOfWeek + 6) % 7 ? "1" : "0"));
+            Assert.True(cms.UpdateSpecialDay(normal1));
+            ChargMode nextDay = new ChargMode { Modes = modes, TimeStart1 = 10, TimeEnd1 = 22, Price1 = 50, TimeStart2 = 22, TimeEnd2 = 10, Price2 = 80, HoursMode = 1 };
+            Slice(1, Type(DayNight(modes), nextDay), At(17), At(36));
+            Assert.Equal(expected, new CalMoneyService().CalMoney(Stay(1, At(17)), new MemberRule()));
+        }
+
+        [Theory]
         [InlineData(true, true, true, true, 10)]     // 团体：方案5
         [InlineData(false, true, true, true, 80)]    // 特殊日：方案4
         [InlineData(false, false, true, true, 40)]   // Normal2 的星期：方案3

@@ -79,6 +79,7 @@ namespace Fendanor.Tests
         public void RoomStatesShowTheImageThatFits()
         {
             Db.Exec("update housetype set imageFolder='vip'; insert into housetype(typeId,typeName) values(2,'包间'); insert into houseinfo(houseId,houseName,houseType,state) values(10,'B10',2,0)");
+            Db.Exec("insert into reserve(`name`,houseId,isExpire) values('李四',10,1),('王五',10,0)"); // 过期的预定仍在表中
             RoomData.Open(8);
             new HouseService().StartCalTime(RoomData.Open(9), 9, DateTime.Now, 0, 1);
             Assert.Equal("8 1 0 /api/get/houseImage/vip/house_open.png|9 1 1 /api/get/houseImage/vip/house_open2.png|10 0 0 /api/get/houseImage/default/house_close.png",

@@ -95,6 +95,7 @@ namespace Fendanor.Tests
         public void RoomsAreChangedAndMerged()
         {
             int type = DayType();
+            House(0, type); // 0 号包厢没有绑定行
             House(8, type);
             House(9, type);
             int rec = Open(8);
@@ -102,6 +103,9 @@ namespace Fendanor.Tests
             Assert.True(hs.ChangeHouse(rec, 9, 8, 1, type, false));
             Assert.Equal(0, hs.GetHouseState("8"));
             Assert.Equal(1, hs.GetHouseState("9"));
+            Assert.Equal(new[] { 0, 8 }, hs.GetCanChangeHouse().Select(h => h.houseId).OrderBy(h => h));
+            Open(0);
+            Assert.Equal(new[] { 0, 9 }, hs.GetCanUnionHouse().Select(h => h.houseId).OrderBy(h => h));
             List<TimeSlice> slices = tss.GetTimeSlice(rec);
             Assert.True(slices[0].endTime.HasValue);
             Assert.Equal(9, slices[1].houseId);

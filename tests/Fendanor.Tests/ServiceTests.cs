@@ -176,12 +176,12 @@ namespace Fendanor.Tests
             using (CloudServer cloud = new CloudServer())
             {
                 ConfigService.SetValue("mobileViewEnabled", "1");
-                Db.Exec("insert into houseinfo(houseId,houseName,houseType,state) values(101,'一号',1,0)");
+                Db.Exec("insert into houseinfo(houseId,houseName,houseType,state) values(0,'大厅',1,0),(101,'一号',1,0)"); // 0 号没有绑定行
                 Db.Exec("insert into housebind(houseId,isLock) values(101,1)");
                 ShopData.Record(101, 0, 3, "");
                 using (new Service())
                 {
-                    Assert.True(Until(() => Db.Scalar("select isUpload from houserecord") == "1" && cloud.Data["houses"].HasValues, 20));
+                    Assert.True(Until(() => Db.Scalar("select isUpload from houserecord") == "1" && cloud.Data["houses"].Count() == 2, 20));
                 }
                 JObject data = cloud.Data;
                 JToken bill = data["bills"]["0001/" + Db.Scalar("select sno from houserecord")];
@@ -189,6 +189,7 @@ namespace Fendanor.Tests
                 Assert.Equal("50.00", (string)bill["pay0"]);
                 Assert.Equal("一号", (string)data["houses"]["0001/101"]["houseName"]);
                 Assert.Equal("1", (string)data["houses"]["0001/101"]["isLock"]);
+                Assert.Equal("0", (string)data["houses"]["0001/0"]["isLock"]);
             }
         }
 

@@ -513,7 +513,7 @@ namespace Fendanor.WindowsService
             dict.Add("houseName", dr["houseName"].ToString());
             dict.Add("houseImage", dr["imageFolder"].ToString());
             dict.Add("houseState", dr["state"].ToString());
-            dict.Add("isLock", Convert.ToBoolean(dr["isLock"]) ? "1" : "0");
+            dict.Add("isLock", dr["isLock"] != DBNull.Value && Convert.ToBoolean(dr["isLock"]) ? "1" : "0");
             dict.Add("deviceId", AppUtility.GetMACAddress());
             int state = Convert.ToInt32(dr["state"].ToString());
             int recordId = 0;

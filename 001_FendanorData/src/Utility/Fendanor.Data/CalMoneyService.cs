@@ -1753,6 +1753,12 @@ namespace Fendanor.Data
                 {
                     money1 = GetMoneyByTimeSlice(cm.TimeStart4, cm.TimeEnd4, ref dateStart, cm, memberRule);
                 }
+                else
+                {
+                    //没有时段从此钟点开始：计到所在时段结束，不在任何时段内则走一小时
+                    towSlice = MatchSliceByChargMode(dateStart, cm, memberRule);
+                    money1 = GetMoneyByTimeSlice(dateStart.Hour, towSlice.endTime > dateStart ? towSlice.end : dateStart.Hour + 1, ref dateStart, cm, memberRule);
+                }
                 money += money1;
             }
 
@@ -2043,6 +2049,11 @@ namespace Fendanor.Data
                 else if (cm.TimeStart4 == dateStart.Hour)
                 {
                     money1 = GetMoneyByTimeSlice(cm.TimeStart4, cm.TimeEnd4, ref dateStart, cm, memberRule);
+                }
+                else
+                {
+                    //没有时段从此钟点开始：计到所在时段结束，不在任何时段内则走一小时
+                    money1 = GetMoneyByTimeSlice(dateStart.Hour, towSlice.endTime > dateStart ? towSlice.end : dateStart.Hour + 1, ref dateStart, cm, memberRule);
                 }
                 if (towSlice.top > 0 && money1 > towSlice.top)
                 {

@@ -147,7 +147,7 @@ namespace Fendanor.Data
         {
             string sql = "select a.houseId,a.houseName,a.state,a.isClear,h.imageFolder,ifnull(c.hasFood,0) as hasFood,ifnull(c.calState,0) as calState,ifnull(re.id,0) as reId,'' as img from houseInfo a \r\n" +
                             "                            left join (select hasFood,houseId,calState from houserecord where state = 1 group by houseId) c\r\n" +
-                            "                            on a.houseId = c.houseId left join housetype h on a.houseType = h.typeId left join reserve re on a.houseId = re.houseId where a.state<>3 ";
+                            "                            on a.houseId = c.houseId left join housetype h on a.houseType = h.typeId left join (select max(id) as id,houseId from reserve group by houseId) re on a.houseId = re.houseId where a.state<>3 ";
             if (typeId > 0)
 			{
                 sql += " and a.houseType=" + typeId;

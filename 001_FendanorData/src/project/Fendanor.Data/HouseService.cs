@@ -388,8 +388,8 @@ namespace Fendanor.Data
                 info.houseId = int.Parse(dt.Rows[i]["houseId"].ToString());
                 info.houseName = dt.Rows[i]["houseName"].ToString();
                 info.houseType = int.Parse(dt.Rows[i]["houseType"].ToString());
-                info.IsControl = Convert.ToBoolean(dt.Rows[i]["isEnabledControl"]);
-                info.IsIntelligent = Convert.ToBoolean(dt.Rows[i]["IsIntelligent"]);
+                info.IsControl = dt.Rows[i]["isEnabledControl"] != DBNull.Value && Convert.ToBoolean(dt.Rows[i]["isEnabledControl"]);
+                info.IsIntelligent = dt.Rows[i]["IsIntelligent"] != DBNull.Value && Convert.ToBoolean(dt.Rows[i]["IsIntelligent"]);
                 info.tmCode = dt.Rows[i]["tmCode"].ToString();
                 HouseType type = new HouseType();
                 type.TypeId = info.houseType;
@@ -421,8 +421,8 @@ namespace Fendanor.Data
                 info.houseId = int.Parse(dt.Rows[i]["houseId"].ToString());
                 info.houseName = dt.Rows[i]["houseName"].ToString();
                 info.houseType = int.Parse(dt.Rows[i]["houseType"].ToString());
-                info.IsControl = Convert.ToBoolean(dt.Rows[i]["isEnabledControl"]);
-                info.IsIntelligent = Convert.ToBoolean(dt.Rows[i]["IsIntelligent"]);
+                info.IsControl = dt.Rows[i]["isEnabledControl"] != DBNull.Value && Convert.ToBoolean(dt.Rows[i]["isEnabledControl"]);
+                info.IsIntelligent = dt.Rows[i]["IsIntelligent"] != DBNull.Value && Convert.ToBoolean(dt.Rows[i]["IsIntelligent"]);
                 info.tmCode = dt.Rows[i]["tmCode"].ToString();
                 HouseType type = new HouseType();
                 type.TypeId = info.houseType;
