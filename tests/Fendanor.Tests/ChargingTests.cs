@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Fendanor.Data;
 using Fendanor.Model;
@@ -77,6 +78,37 @@ namespace Fendanor.Tests
         {
             Assert.True(new TimeSliceService().AddTimeSlice(new TimeSlice { recordId = 1, houseId = 8, beginTime = At(14), typeId = Type(Day(30)) }));
             Assert.Equal("2:30", CalMoneyService.GetUseTime(Stay(1, At(14)), At(16, 30)));
+        }
+
+        [Theory]
+        [InlineData("0,0,0,0")] // 按分钟
+        [InlineData("1,1,0,0")] // 固定分钟
+        [InlineData("2,0,0,0")] // 半小时
+        [InlineData("1,0,0,0")] // 包夜
+        public void CalMoneyRunsToTheGivenEnd(string modes)
+        {
+            ChargMode cm = Day(30);
+            cm.Modes = modes;
+            Assert.True(new TimeSliceService().AddTimeSlice(new TimeSlice { recordId = 1, houseId = 8, beginTime = At(14), typeId = Type(cm) }));
+            Assert.Equal(75m, new CalMoneyService().CalMoney(Stay(1, At(14)), new MemberRule(), At(16, 30)));
+        }
+
+        [Fact]
+        public void MinimumByTimeTakesTheModeAtTheGivenEnd()
+        {
+            // 昨天的星期用方案2：保底 100、50/小时，即 2 小时；今天用方案1：保底 90、30/小时
+            DateTime day = DateTime.Today.AddDays(-1);
+            ChargModeService cms = new ChargModeService();
+            SpecialDay normal1 = cms.GetSpecialDayList().Single(s => s.spName == "Normal1");
+            normal1.spValue = string.Join(",", Enumerable.Range(0, 7).Select(i => i == ((int)day.DayOfWeek + 6) % 7 ? "1" : "0"));
+            Assert.True(cms.UpdateSpecialDay(normal1));
+            ChargMode today = Day(30), yesterday = Day(50);
+            today.Modes = yesterday.Modes = "0,0,0,1";
+            today.minimum1 = 90;
+            yesterday.minimum1 = 100;
+            Assert.True(new TimeSliceService().AddTimeSlice(new TimeSlice { recordId = 1, houseId = 8, beginTime = day.AddHours(14), typeId = Type(today, yesterday) }));
+            ChargMode last = null;
+            Assert.Equal(100m, new CalMoneyService().Calminimum(Stay(1, day.AddHours(14)), ref last, day.AddHours(16)));
         }
 
         [Theory]

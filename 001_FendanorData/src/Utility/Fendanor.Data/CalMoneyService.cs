@@ -826,7 +826,7 @@ namespace Fendanor.Data
                 SetChargMode(cmLast.Modes, out chargMode, out isCalHeader, out isGiveUnCross, out isMinimumByTime);
                 if (isMinimumByTime)
                 {
-                    return CalminimumByGuDao(houseInfo, ref cmLast);
+                    return CalminimumByGuDao(houseInfo, ref cmLast, endDateTime);
                 }
 
                 TowSlice towSlice = MatchSliceByChargMode(houseInfo.HouseRecord.startDate.Value, cmLast, memberRule);
@@ -902,12 +902,12 @@ namespace Fendanor.Data
             return Math.Round(minimumMoney, 0);
         }
 
-        public decimal CalminimumByGuDao(HouseInfo houseInfo, ref ChargMode cmLast)
+        public decimal CalminimumByGuDao(HouseInfo houseInfo, ref ChargMode cmLast, DateTime? endDateTime = null)
         {
             decimal minimumMoney = 0;
             int houseId = houseInfo.HouseRecord.id;
             DateTime dateStart = DateTime.Now;
-            DateTime dateEnd = DateTime.Now;
+            DateTime dateEnd = endDateTime ?? DateTime.Now;
             TowSlice towSlice = new TowSlice();
             MemberRule memberRule = new MemberRule();
             if (houseId > 0 && houseInfo.HouseRecord.startDate.HasValue)
@@ -1229,15 +1229,15 @@ namespace Fendanor.Data
             SetChargMode(cm.Modes, out chargMode, out isCalHeader, out isGiveUnCross, out isMinimumByTime);
             if (chargMode == 1 && isCalHeader)
             {
-                return CalMoney2(houseInfo, memberRule);
+                return CalMoney2(houseInfo, memberRule, endDateTime);
             }
             else if (chargMode == 2)
             {
-                return CalMoney3(houseInfo, memberRule);
+                return CalMoney3(houseInfo, memberRule, endDateTime);
             }
             else if (chargMode == 1 && !isCalHeader)
             {
-                return CalMoney4(houseInfo, memberRule);
+                return CalMoney4(houseInfo, memberRule, endDateTime);
             }
 
             towSlice = MatchSliceByChargMode(houseInfo.HouseRecord.startDate.Value, cm, memberRule);
@@ -1625,8 +1625,9 @@ namespace Fendanor.Data
         /// </summary>
         /// <param name="houseInfo"></param>
         /// <param name="memberRule"></param>
+        /// <param name="endDateTime"></param>
         /// <returns></returns>
-        public decimal CalMoney2(HouseInfo houseInfo, MemberRule memberRule)
+        public decimal CalMoney2(HouseInfo houseInfo, MemberRule memberRule, DateTime? endDateTime = null)
         {
             decimal money = 0;
             decimal money1 = 0;
@@ -1640,7 +1641,7 @@ namespace Fendanor.Data
 
             DateTime dateStart = houseInfo.HouseRecord.startDate.Value;
             TowSlice towSlice = new TowSlice();
-            DateTime dateEnd = DateTime.Now;
+            DateTime dateEnd = endDateTime ?? DateTime.Now;
             TowSlice towSliceNow = new TowSlice();
 
             TimeSlice ts = tsList[tsList.Count - 1];
@@ -1770,8 +1771,9 @@ namespace Fendanor.Data
         /// </summary>
         /// <param name="houseInfo"></param>
         /// <param name="memberRule"></param>
+        /// <param name="endDateTime"></param>
         /// <returns></returns>
-        public decimal CalMoney3(HouseInfo houseInfo, MemberRule memberRule)
+        public decimal CalMoney3(HouseInfo houseInfo, MemberRule memberRule, DateTime? endDateTime = null)
         {
             decimal money = 0;
             if (houseInfo.HouseRecord.id == 0 || !houseInfo.HouseRecord.startDate.HasValue)
@@ -1783,7 +1785,7 @@ namespace Fendanor.Data
                 return money;
             DateTime dateStart = houseInfo.HouseRecord.startDate.Value;
             TowSlice towSlice = new TowSlice();
-            DateTime dateEnd = DateTime.Now;
+            DateTime dateEnd = endDateTime ?? DateTime.Now;
             TowSlice towSliceNow = new TowSlice();
 
             TimeSlice ts = tsList[tsList.Count - 1];
@@ -1899,8 +1901,9 @@ namespace Fendanor.Data
         /// </summary>
         /// <param name="houseInfo"></param>
         /// <param name="memberRule"></param>
+        /// <param name="endDateTime"></param>
         /// <returns></returns>
-        public decimal CalMoney4(HouseInfo houseInfo, MemberRule memberRule)
+        public decimal CalMoney4(HouseInfo houseInfo, MemberRule memberRule, DateTime? endDateTime = null)
         {
             decimal money = 0;
             decimal money1 = 0;
@@ -1913,7 +1916,7 @@ namespace Fendanor.Data
                 return money;
             DateTime dateStart = houseInfo.HouseRecord.startDate.Value;
             TowSlice towSlice = new TowSlice();
-            DateTime dateEnd = DateTime.Now;
+            DateTime dateEnd = endDateTime ?? DateTime.Now;
             TowSlice towSliceNow = new TowSlice();
 
             TimeSlice ts = tsList[tsList.Count - 1];
