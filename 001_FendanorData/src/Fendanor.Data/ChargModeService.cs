@@ -97,6 +97,10 @@ namespace Fendanor.Data
                     if (i != chargModeList.Count - 1) { sql += " or "; } 
                 }
             }
+            else
+            {
+                sql += " where 1=0";
+            }
             DataTable dt = MySqlHelper.ExecuteDataTable(sql);
             List<ChargMode> list = new List<ChargMode>();
             for (int i = 0; i < dt.Rows.Count; i++)

@@ -285,6 +285,7 @@ namespace Fendanor.Data
                 else
                 {
                     if (dateStart.Value <= dt && dt < dateEnd.Value.AddDays(1)) return true;
+                    if (dateEnd < dateStart && (dateStart.Value <= dt || dt < dateEnd.Value.AddDays(1))) return true; //跨年的区间
                 }
             }
             return false;
@@ -604,7 +605,8 @@ namespace Fendanor.Data
                     {
                         while (dateStart < dateEnd)
                         {
-                            if (dateStart.Hour >= cm.NightMoneyTime1 && dateStart.Hour < cm.NightMoneyTime2)
+                            if (cm.NightMoneyTime1 > cm.NightMoneyTime2 ? (dateStart.Hour >= cm.NightMoneyTime1 || dateStart.Hour < cm.NightMoneyTime2)
+                                : (dateStart.Hour >= cm.NightMoneyTime1 && dateStart.Hour < cm.NightMoneyTime2))
                             {
                                 nightMoney += (decimal)cm.NightMoney;
                             }
@@ -622,7 +624,9 @@ namespace Fendanor.Data
                             DateTime dt = dateStart.Day == dateEnd.Day ? dateStart : dateEnd;
                             DateTime dt1 = new DateTime(dt.Year, dt.Month, dt.Day, cm.NightMoneyTime1, 0, 0);
                             DateTime dt2 = new DateTime(dt.Year, dt.Month, dt.Day, cm.NightMoneyTime2, 0, 0);
-                            if (!((dateStart <= dt1 && dateEnd <= dt1) || (dateStart >= dt2 && dateEnd >= dt2)))
+                            //时段跨过零点（如 22-6 点）时，只有在 dt2 至 dt1 之间的停留不收
+                            if (cm.NightMoneyTime1 > cm.NightMoneyTime2 ? !(dateStart >= dt2 && dateEnd <= dt1)
+                                : !((dateStart <= dt1 && dateEnd <= dt1) || (dateStart >= dt2 && dateEnd >= dt2)))
                             {
                                 nightMoney = (decimal)cm.NightMoney;
                             }
@@ -667,7 +671,8 @@ namespace Fendanor.Data
                     {
                         while (dateStart < dateEnd)
                         {
-                            if (dateStart.Hour >= cm.NightMoneyTime1 && dateStart.Hour < cm.NightMoneyTime2)
+                            if (cm.NightMoneyTime1 > cm.NightMoneyTime2 ? (dateStart.Hour >= cm.NightMoneyTime1 || dateStart.Hour < cm.NightMoneyTime2)
+                                : (dateStart.Hour >= cm.NightMoneyTime1 && dateStart.Hour < cm.NightMoneyTime2))
                             {
                                 nightMoney += (decimal)cm.NightMoney;
                             }
@@ -685,7 +690,9 @@ namespace Fendanor.Data
                             DateTime dt = dateStart.Day == dateEnd.Day ? dateStart : dateEnd;
                             DateTime dt1 = new DateTime(dt.Year, dt.Month, dt.Day, cm.NightMoneyTime1, 0, 0);
                             DateTime dt2 = new DateTime(dt.Year, dt.Month, dt.Day, cm.NightMoneyTime2, 0, 0);
-                            if (!((dateStart <= dt1 && dateEnd <= dt1) || (dateStart >= dt2 && dateEnd >= dt2)))
+                            //时段跨过零点（如 22-6 点）时，只有在 dt2 至 dt1 之间的停留不收
+                            if (cm.NightMoneyTime1 > cm.NightMoneyTime2 ? !(dateStart >= dt2 && dateEnd <= dt1)
+                                : !((dateStart <= dt1 && dateEnd <= dt1) || (dateStart >= dt2 && dateEnd >= dt2)))
                             {
                                 nightMoney = (decimal)cm.NightMoney;
                             }

@@ -185,6 +185,7 @@ namespace Fendanor.Data
             catch (Exception ex)
             {
                 AppUtility.LogError(this.GetType(), ex);
+                throw;
             }
             return list;
         }

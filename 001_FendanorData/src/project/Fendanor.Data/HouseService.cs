@@ -773,11 +773,13 @@ namespace Fendanor.Data
 
                     string sql = "select id from houserecord where houseId='" + record.houseId + "' and state=1;";
                     //查询当前包间是否开过包间但记录没删除-不用判断是否结账,检查是否重复开当前包间
-                    object obj = MySqlHelper.ExecuteScalar(sql);
+                    cmd.CommandText = sql;
+                    object obj = cmd.ExecuteScalar();
                     if (obj != null && obj != DBNull.Value)
                     {
                         string sql2 = "delete from houserecord where id=" + obj.ToString() + ";";
-                        MySqlHelper.ExecuteNonQuery(sql2);
+                        cmd.CommandText = sql2;
+                        cmd.ExecuteNonQuery();
                     }
 
                     string sql3 = @"insert into houserecord (sno,houseId,cardId,membName,mobile,startDate,endDate,state,calState,totalMoney,deposit,preferen,pay0,pay1,pay2,pay3,pay4,pay5,isList,userId,orderId,minimumMoneyCha,remark,insertedTime,tmCode,peopleNum,giveTime,nightMoney,isGroup)";
