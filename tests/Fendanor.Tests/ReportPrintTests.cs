@@ -21,16 +21,36 @@ namespace Fendanor.Tests
         }
 
         /// <summary>
-        /// 打印一天（营业日）的报表，条件留空，等队列收到任务后返回页面文字
+        /// 一天（营业日）的报表打印，条件留空
         /// </summary>
-        private static string PrintDay(string reportName)
+        private static ReportPrint Day()
         {
-            ReportPrint rp = new ReportPrint { StartTime = ConfigService.BusBeginTime, EndTime = ConfigService.BusBeginTime.AddDays(1), Keyword = "", UserName1 = "", UserName2 = "", MacAddress = "", SNO = "", HouseId = "" };
-            rp.Print(reportName);
+            return new ReportPrint { StartTime = ConfigService.BusBeginTime, EndTime = ConfigService.BusBeginTime.AddDays(1), Keyword = "", UserName1 = "", UserName2 = "", MacAddress = "", SNO = "", HouseId = "" };
+        }
+
+        /// <summary>
+        /// 打印一天的报表（rp 为空时新建），等队列收到任务后返回页面文字，并删掉该任务
+        /// </summary>
+        private static string PrintDay(string reportName, ReportPrint rp = null)
+        {
+            (rp ?? Day()).Print(reportName);
             string job = Spool.WaitJob();
             Assert.NotNull(job);
             Assert.StartsWith("%!PS-Adobe-3.0", File.ReadAllText(job));
-            return Spool.JobText(job);
+            string text = Spool.JobText(job);
+            File.Delete(job);
+            return text;
+        }
+
+        /// <summary>
+        /// 再加 n 个商品（商品报表每个商品一行，样本已有 2 个）
+        /// </summary>
+        private static void AddProducts(int n)
+        {
+            for (int i = 0; i < n; i++)
+            {
+                Db.Exec("insert into productinfo(productId,prodName,prodType) values('" + (3000 + i) + "','货" + i + "',1)");
+            }
         }
 
         [Theory]
@@ -62,16 +82,27 @@ namespace Fendanor.Tests
             Assert.Contains("Page 1", text);
         }
 
-        [Fact]
-        public void MoreThanFiftyRowsGoOnASecondPage()
+        /// <summary>
+        /// 每页 50 行：52 行或正好 50 行时，合计行都印在第二页
+        /// </summary>
+        [Theory]
+        [InlineData(50)]
+        [InlineData(48)]
+        public void FiftyRowsOrMoreGoOnASecondPage(int added)
         {
-            for (int i = 0; i < 50; i++)
-            {
-                Db.Exec("insert into productinfo(productId,prodName,prodType) values('" + (3000 + i) + "','货" + i + "',1)");
-            }
+            AddProducts(added);
             string text = PrintDay("Product");
             Assert.Contains("Page 2", text);
             Assert.True(text.IndexOf("合计：") > text.LastIndexOf("商品报表"));
+        }
+
+        [Fact]
+        public void HouseTimeAfterALongReportPrintsOnePage()
+        {
+            AddProducts(60);
+            ReportPrint rp = Day();
+            Assert.Contains("Page 2", PrintDay("Product", rp));
+            Assert.DoesNotContain("Page 2", PrintDay("HouseTime", rp));
         }
     }
 }

@@ -99,6 +99,7 @@ namespace Fendanor.Data
                 case "House": reportData = reportService.GetHouseReport(StartTime, EndTime, Keyword, TypeId, 1, int.MaxValue, out totalCount);
                     break;
                 case "HouseTime": reportData = reportService.GetHouseTimeReport(StartTime, EndTime, Keyword);
+                    totalCount = reportData.Rows.Count;
                     break;
                 case "MoneyShift": UserService userService = new UserService();
                     reportData = userService.GetShiftWork(StartTime, EndTime, UserName1, UserName2, MacAddress, 1, int.MaxValue, out totalCount);
@@ -148,8 +149,8 @@ namespace Fendanor.Data
                 rowCount = 32;
             }
             printPageNum = 1;
-            printPageCount = totalCount / rowCount;
-            if (totalCount % rowCount != 0)
+            printPageCount = (totalCount + 1) / rowCount;
+            if ((totalCount + 1) % rowCount != 0)
             {
                 printPageCount++;
             }
