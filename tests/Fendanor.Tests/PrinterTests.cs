@@ -73,6 +73,38 @@ namespace Fendanor.Tests
         }
 
         [Fact]
+        public void BarPrinterAfterAFailedOneStillPrints()
+        {
+            // 吧台（58 毫米）印不下十三个字的包厢名而失败，洋酒的吧台二照样出单
+            Db.Exec("insert into productype(typeId,typeName,isPrintInBar,printers) values(3,'洋酒',1,'" + Spool.AddPrinter("吧台二", 2) + "')");
+            Db.Exec("insert into productinfo(productId,prodName,prodType,outPrice) values('3001','威士忌',3,50)");
+            Db.Exec("insert into orderdetail(orderId,productId,price,salePrice,`count`,userId,modifyTime) values(1,'3001',50,50,1,'admin',now())");
+            Db.Exec("update printers set width=0 where pname='吧台'");
+            house.houseName = "八号贵宾包厢靠窗一侧的大台";
+            Assert.False(pm.PrintBarOrder(new OrderService().GetOrder(1), house));
+            Assert.Contains("威士忌", Spool.Receipt("吧台二"));
+        }
+
+        [Fact]
+        public void TypesWithoutPrinterGoToTheDefaultBarAndKitchenPrinters()
+        {
+            // 类别未指定打印机：点单与退单印在 config.xml 的吧台、厨房位（都是打印机 1，前台）
+            Db.Exec("update productype set printers=''");
+            OrderService os = new OrderService();
+            Assert.True(pm.PrintBarOrder(os.GetOrder(1), house));
+            Assert.True(pm.PrintKitchenOrder(os.GetOrder(1), house));
+            List<OrderDetail> list = os.GetReturnOrderDetail("1", "1001", 1);
+            list.AddRange(os.GetReturnOrderDetail("1", "2001", 1));
+            Assert.True(pm.PrintBarReturnOrder(list, "8", "管理员"));
+            Assert.True(pm.PrintKitchenReturnOrder(list, "8", "管理员"));
+            string r = Spool.Receipt("前台");
+            Assert.Contains("合计：10.00", r);
+            Assert.Contains("合计：24.00", r);
+            Assert.Contains("8：(可乐)退单x1", r);
+            Assert.Contains("8：(炒饭)退单x1", r);
+        }
+
+        [Fact]
         public void PrinterOfAnotherMachineGetsNothing()
         {
             Db.Exec("update printers set mac='00-11-22-33-44-55' where pname='前台'");

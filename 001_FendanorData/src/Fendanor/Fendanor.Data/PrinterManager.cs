@@ -349,7 +349,7 @@ namespace Fendanor.Data
                         if (string.IsNullOrEmpty(pm.mac) || pm.mac == macAddr)
                         {
                             pm.num = tempPrinter.num;
-                            isSucceed = isSucceed && PrintBarOrder(order, house, pm);
+                            isSucceed = PrintBarOrder(order, house, pm) && isSucceed;
                         }
                     }
                 }
@@ -375,7 +375,7 @@ namespace Fendanor.Data
                         if (string.IsNullOrEmpty(pm.mac) || pm.mac == macAddr)
                         {
                             pm.num = tempPrinter.num;
-                            isSucceed = isSucceed && PrintKitchenOrder(order, house, pm);
+                            isSucceed = PrintKitchenOrder(order, house, pm) && isSucceed;
                         }
                     }
                 }
@@ -405,7 +405,7 @@ namespace Fendanor.Data
                             printerModel.num = pmFront.num;
                             printerModel.width = csPrinter.width;
                             printerModel.id = csPrinter.id;
-                            isSucceed = isSucceed && PrintBarReturnOrder(orderList, houseId, userName, printerModel);
+                            isSucceed = PrintBarReturnOrder(orderList, houseId, userName, printerModel) && isSucceed;
                         }
                     }
                 }
@@ -430,7 +430,7 @@ namespace Fendanor.Data
                         if (string.IsNullOrEmpty(csPrinter.mac) || csPrinter.mac == macAddr)
                         {
                             csPrinter.num = pmFront.num;
-                            isSucceed = isSucceed && PrintKitchenReturnOrder(orderList, houseId, userName, csPrinter);
+                            isSucceed = PrintKitchenReturnOrder(orderList, houseId, userName, csPrinter) && isSucceed;
                         }
                     }
                 }
@@ -525,7 +525,7 @@ namespace Fendanor.Data
                         if (string.IsNullOrEmpty(pm.mac) || pm.mac == macAddr)
                         {
                             pm.num = tempPrinter.num;
-                            isSucceed = isSucceed && PrintStringInKitchen(order, houseId, pm);
+                            isSucceed = PrintStringInKitchen(order, houseId, pm) && isSucceed;
                         }
                     }
                 }
@@ -705,6 +705,8 @@ namespace Fendanor.Data
             try
             {
                 printerUtility.PrinterName = pmKitchen.pname;
+                //类别未指定打印机时用的默认打印机（GetPrinterList）印全部商品
+                bool isDefault = !order.DetailList.Exists(o => o.isPrintInChu && o.Product.prodType.printers == pmKitchen.id.ToString());
                 string dLine = Fendanor.Utility.AppUtility.Align("-", 48, 0, '-');
                 if (pmKitchen.width == 0)
                 {
@@ -720,7 +722,7 @@ namespace Fendanor.Data
                     {
                         foreach (OrderDetail od in order.DetailList)
                         {
-                            if (od.Product.prodType.printers != pmKitchen.id.ToString() || !od.isPrintInChu)
+                            if ((!isDefault && od.Product.prodType.printers != pmKitchen.id.ToString()) || !od.isPrintInChu)
                                 continue;
                             string order_id = "NO."+ConfigService.GetBillNo().ToString().PadLeft(5, '0');
                             string houseName = string.IsNullOrEmpty(house.houseName) ? house.houseId.ToString() : house.houseName;
@@ -821,7 +823,7 @@ namespace Fendanor.Data
 
                         foreach (OrderDetail od in order.DetailList)
                         {
-                            if (od.Product.prodType.printers != pmKitchen.id.ToString() || !od.isPrintInChu)
+                            if ((!isDefault && od.Product.prodType.printers != pmKitchen.id.ToString()) || !od.isPrintInChu)
                                 continue;
                             
                             SetFontSize(0);
@@ -898,6 +900,8 @@ namespace Fendanor.Data
             try
             {
                 printerUtility.PrinterName = pmBar.pname;
+                //类别未指定打印机时用的默认打印机（GetPrinterList）印全部商品
+                bool isDefault = !order.DetailList.Exists(o => o.isPrintInBar && o.Product.prodType.printers == pmBar.id.ToString());
                 string dLine = Fendanor.Utility.AppUtility.Align("-", 48, 0, '-');
                 if (pmBar.width == 0)
                 {
@@ -922,7 +926,7 @@ namespace Fendanor.Data
                     decimal aSum = 0;
                     foreach (OrderDetail od in order.DetailList)
                     {
-                        if (od.Product.prodType.printers != pmBar.id.ToString() || !od.isPrintInBar)
+                        if ((!isDefault && od.Product.prodType.printers != pmBar.id.ToString()) || !od.isPrintInBar)
                             continue;
 
                         SetFontSize(0);
@@ -1968,10 +1972,12 @@ namespace Fendanor.Data
             try
             {
                 printerUtility.PrinterName = pmKitchen.pname;
+                //类别未指定打印机时用的默认打印机（GetPrinterList）印全部商品
+                bool isDefault = !orderList.Exists(o => o.isPrintInChu && o.Product.prodType.printers == pmKitchen.id.ToString());
                 SetFontSize(1);
                 foreach (OrderDetail od in orderList)
                 {
-                    if (od.Product.prodType.printers != pmKitchen.id.ToString() || !od.isPrintInChu)
+                    if ((!isDefault && od.Product.prodType.printers != pmKitchen.id.ToString()) || !od.isPrintInChu)
                         continue;
                     FillData(string.Format("{0}：({1})退单x{2}", houseId, od.Product.prodName, od.returnCount));
                     LF();
@@ -1998,10 +2004,12 @@ namespace Fendanor.Data
             try
             {
                 printerUtility.PrinterName = pmBar.name;
+                //类别未指定打印机时用的默认打印机（GetPrinterList）印全部商品
+                bool isDefault = !orderList.Exists(o => o.isPrintInBar && o.Product.prodType.printers == pmBar.id.ToString());
                 SetFontSize(1);
                 foreach (OrderDetail od in orderList)
                 {
-                    if (od.Product.prodType.printers != pmBar.id.ToString() || !od.isPrintInBar)
+                    if ((!isDefault && od.Product.prodType.printers != pmBar.id.ToString()) || !od.isPrintInBar)
                         continue;
                     FillData(string.Format("{0}：({1})退单x{2}", houseId, od.Product.prodName, od.returnCount));
                     LF();
