@@ -696,6 +696,7 @@ namespace Fendanor.Data
             catch (Exception ex)
             {
                 AppUtility.LogError(pmFront.pname,ex);
+                ClearData();
                 return false;
             }
         }
@@ -891,6 +892,7 @@ namespace Fendanor.Data
             catch (Exception ex)
             {
                 AppUtility.LogError(pmKitchen.pname, ex);
+                ClearData();
                 return false;
             }
         }
@@ -984,6 +986,7 @@ namespace Fendanor.Data
             catch (Exception ex)
             {
                 AppUtility.LogError(pmBar.pname, ex);
+                ClearData();
                 return false;
             }
         }             
@@ -1398,6 +1401,7 @@ namespace Fendanor.Data
             catch (Exception ex)
             {
                 AppUtility.LogError(pmFront.pname, ex);
+                ClearData();
                 return false;
             }
         }
@@ -1813,6 +1817,7 @@ namespace Fendanor.Data
             catch (Exception ex)
             {
                 AppUtility.LogError(pmFront.pname, ex);
+                ClearData();
                 return false;
             }
         }
@@ -1834,6 +1839,7 @@ namespace Fendanor.Data
             }
             catch
             {
+                ClearData();
                 return false;
             }
             return true;
@@ -1856,6 +1862,7 @@ namespace Fendanor.Data
             }
             catch
             {
+                ClearData();
                 return false;
             }
             return true;
@@ -1904,12 +1911,17 @@ namespace Fendanor.Data
                 string dLine = Fendanor.Utility.AppUtility.Align("-", 48, 0, '-');
                 string dLine1 = Fendanor.Utility.AppUtility.Align("-", 48, 0, '-');
                 StringBuilder resultTitle = new StringBuilder();
-                resultTitle.Append(Fendanor.Utility.AppUtility.Align("名称", pmFront.width == 0 ? 28 : 40, 0, ' '));
+                resultTitle.Append(Fendanor.Utility.AppUtility.Align("名称", pmFront.width == 0 ? 28 : pmFront.width == 1 ? 34 : 40, 0, ' '));
                 resultTitle.Append(Fendanor.Utility.AppUtility.Align("数量", pmFront.width == 0 ? 4 : 8, 1, ' '));
                 if (pmFront.width == 0)
                 {
                     dLine = dLine.Substring(0, 32);
                     dLine1 = dLine1.Substring(0, 32);
+                }
+                else if (pmFront.width == 1)
+                {
+                    dLine = dLine.Substring(0, 42);
+                    dLine1 = dLine1.Substring(0, 42);
                 }
                 int dTotalLength = Encoding.Default.GetByteCount(dLine);
 
@@ -1943,7 +1955,7 @@ namespace Fendanor.Data
                         if (od.Product.isTempPrice)
                             rTemplate += "[时]";
 
-                        string resultCon = Fendanor.Utility.AppUtility.Align(od.Product.prodName + rTemplate, pmFront.width == 0 ? 28 : 40, 0, ' ');
+                        string resultCon = Fendanor.Utility.AppUtility.Align(od.Product.prodName + rTemplate, pmFront.width == 0 ? 28 : pmFront.width == 1 ? 34 : 40, 0, ' ');
                         resultCon += Fendanor.Utility.AppUtility.Align(od.returnCount.ToString(), pmFront.width == 0 ? 4 : 8, 1, ' ');
                         FillData(resultCon);
                         LF();
@@ -1963,6 +1975,7 @@ namespace Fendanor.Data
             catch (Exception ex)
             {
                 AppUtility.LogError(pmFront.pname, ex);
+                ClearData();
                 return false;
             }
         }
@@ -1974,25 +1987,29 @@ namespace Fendanor.Data
                 printerUtility.PrinterName = pmKitchen.pname;
                 //类别未指定打印机时用的默认打印机（GetPrinterList）印全部商品
                 bool isDefault = !orderList.Exists(o => o.isPrintInChu && o.Product.prodType.printers == pmKitchen.id.ToString());
-                SetFontSize(1);
-                foreach (OrderDetail od in orderList)
+                for (int num = 0; num < pmKitchen.num; num++)//打印份数
                 {
-                    if ((!isDefault && od.Product.prodType.printers != pmKitchen.id.ToString()) || !od.isPrintInChu)
-                        continue;
-                    FillData(string.Format("{0}：({1})退单x{2}", houseId, od.Product.prodName, od.returnCount));
-                    LF();
-                    FillData("时间：" + DateTime.Now.ToString("yy/MM/dd HH:mm"));
-                    LF();
-                    FillData("操作员：" + userName);
-                    LF();
-                    LF();
+                    SetFontSize(1);
+                    foreach (OrderDetail od in orderList)
+                    {
+                        if ((!isDefault && od.Product.prodType.printers != pmKitchen.id.ToString()) || !od.isPrintInChu)
+                            continue;
+                        FillData(string.Format("{0}：({1})退单x{2}", houseId, od.Product.prodName, od.returnCount));
+                        LF();
+                        FillData("时间：" + DateTime.Now.ToString("yy/MM/dd HH:mm"));
+                        LF();
+                        FillData("操作员：" + userName);
+                        LF();
+                        LF();
+                    }
+                    PJ(250);
+                    SetFontSize(0);
+                    CUT();
                 }
-                PJ(250);
-                SetFontSize(0);
-                CUT();
             }
             catch
             {
+                ClearData();
                 return false;
             }
 
@@ -2006,25 +2023,29 @@ namespace Fendanor.Data
                 printerUtility.PrinterName = pmBar.name;
                 //类别未指定打印机时用的默认打印机（GetPrinterList）印全部商品
                 bool isDefault = !orderList.Exists(o => o.isPrintInBar && o.Product.prodType.printers == pmBar.id.ToString());
-                SetFontSize(1);
-                foreach (OrderDetail od in orderList)
+                for (int num = 0; num < pmBar.num; num++)//打印份数
                 {
-                    if ((!isDefault && od.Product.prodType.printers != pmBar.id.ToString()) || !od.isPrintInBar)
-                        continue;
-                    FillData(string.Format("{0}：({1})退单x{2}", houseId, od.Product.prodName, od.returnCount));
-                    LF();
-                    FillData("时间：" + DateTime.Now.ToString("yy/MM/dd HH:mm"));
-                    LF();
-                    FillData("操作员：" + userName);
-                    LF();
-                    LF();
+                    SetFontSize(1);
+                    foreach (OrderDetail od in orderList)
+                    {
+                        if ((!isDefault && od.Product.prodType.printers != pmBar.id.ToString()) || !od.isPrintInBar)
+                            continue;
+                        FillData(string.Format("{0}：({1})退单x{2}", houseId, od.Product.prodName, od.returnCount));
+                        LF();
+                        FillData("时间：" + DateTime.Now.ToString("yy/MM/dd HH:mm"));
+                        LF();
+                        FillData("操作员：" + userName);
+                        LF();
+                        LF();
+                    }
+                    PJ(250);
+                    SetFontSize(0);
+                    CUT();
                 }
-                PJ(250);
-                SetFontSize(0);
-                CUT();
             }
             catch
             {
+                ClearData();
                 return false;
             }
 
@@ -2124,6 +2145,7 @@ namespace Fendanor.Data
             }
             catch
             {
+                ClearData();
                 return false;
             }
         }
@@ -2220,6 +2242,7 @@ namespace Fendanor.Data
             }
             catch
             {
+                ClearData();
                 return false;
             }
         }
@@ -2305,6 +2328,7 @@ namespace Fendanor.Data
             }
             catch
             {
+                ClearData();
                 return false;
             }
         }
@@ -2427,6 +2451,7 @@ namespace Fendanor.Data
             }
             catch
             {
+                ClearData();
                 return false;
             }
         }
