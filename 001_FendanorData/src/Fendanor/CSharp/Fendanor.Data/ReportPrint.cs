@@ -316,6 +316,7 @@ namespace Fendanor.Data
                         format.Alignment = StringAlignment.Center;
                     }
                     graphics.DrawString(fc.title, fRevenueFont, blackBrush, new PointF(tempWidth, 70), format);  //增长标题集
+                    format.Dispose();
                     titleWidth += fc.width;
                     lineList.Add(titleWidth);   //增长线集
                 }
@@ -368,6 +369,7 @@ namespace Fendanor.Data
                         temp = this.totalTable.Rows[0][fcList[j].field].ToString();
                     }
                     graphics.DrawString(temp, fRevenueDateFont, blackBrush, pointRevenueData, format);
+                    format.Dispose();
                 }
 
                 lastLineTop = pointRevenueData.Y + (contentSize.Height + 2);
@@ -393,6 +395,10 @@ namespace Fendanor.Data
                 string printDate = AppUtility.Align("打印时间：" + DateTime.Now.ToString(), 30, 0, ' ');
                 graphics.DrawString(printDate, fRevenueDateFont, blackBrush, new PointF(xMarginLeft, pointRevenueData.Y + 60));
             }            
+            fRevenueTitleFont.Dispose();
+            fRevenueDateFont.Dispose();
+            fRevenueFont.Dispose();
+            blackBrush.Dispose();
         }
 
     }
