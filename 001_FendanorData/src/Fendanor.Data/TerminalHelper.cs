@@ -1783,24 +1783,26 @@ namespace Fendanor.Data
                         pass = str[0].Substring(5, str[0].Length - 5).Trim();
                     else
                         pass = "";
-                    FileStream stream = new FileStream(readPath, FileMode.OpenOrCreate,
-                        FileAccess.Write);
-                    stream.SetLength(0);
-                    StreamWriter sw = new StreamWriter(stream, Encoding.Default);
-
-                    UserService us = new UserService();
-
-                    String userName = us.CheckGetUserName(number, AppUtility.SHA1Hash(pass).ToLower(), string.Empty);
-                    if (userName != String.Empty)
+                    using (FileStream stream = new FileStream(readPath, FileMode.OpenOrCreate,
+                        FileAccess.Write))
                     {
-                        sw.WriteLine("1");
+                        stream.SetLength(0);
+                        StreamWriter sw = new StreamWriter(stream, Encoding.Default);
+
+                        UserService us = new UserService();
+
+                        String userName = us.CheckGetUserName(number, AppUtility.SHA1Hash(pass).ToLower(), string.Empty);
+                        if (userName != String.Empty)
+                        {
+                            sw.WriteLine("1");
+                        }
+                        else
+                        {
+                            sw.WriteLine("0");
+                        }
+                        sw.Close();
+                        stream.Close();
                     }
-                    else
-                    {
-                        sw.WriteLine("0");
-                    }
-                    sw.Close();
-                    stream.Close();
                 }             
             }
             catch

@@ -29,10 +29,12 @@ namespace Fendanor.Data
             {
                 IPAddress addr = IPAddress.Parse(ip);
                 IPEndPoint ipe = new IPEndPoint(addr, 32731);
-                Socket client = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                client.Connect(ipe);
-                client.Send(data);
-                client.Close();
+                using (Socket client = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
+                {
+                    client.Connect(ipe);
+                    client.Send(data);
+                    client.Close();
+                }
                 return true;
             }
             catch (Exception ex)
