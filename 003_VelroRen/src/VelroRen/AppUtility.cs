@@ -171,10 +171,6 @@ namespace Fendanor.Utility
                         File.WriteAllBytes(destFile, mStream.ToArray());
                     }
                 }
-                catch
-                {
-                    throw;
-                }
                 finally
                 {
                     mStream.Close();
